@@ -1,4 +1,3 @@
-using BansheeMod.Modules.BaseCharacter;
 using R2API;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
