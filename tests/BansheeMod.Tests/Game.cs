@@ -42,7 +42,7 @@ namespace BansheeMod.Tests
             button(input, true);
             Host.Step(Host.tick);
             button(input, false);
-            Host.Step(seconds - Host.tick);
+            if (seconds > Host.tick) Host.Step(seconds - Host.tick);
         }
 
         internal static float Missing(CharacterBody body) => body.healthComponent.fullHealth - body.healthComponent.health;

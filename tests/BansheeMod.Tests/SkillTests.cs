@@ -1,0 +1,188 @@
+using System.Linq;
+using BansheeMod.BansheeCharacter;
+using BansheeMod.BansheeCharacter.Components;
+using BansheeMod.BansheeCharacter.SkillStates;
+using R2API.Networking;
+using RoR2;
+using RoR2.Projectile;
+using Stubs;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace BansheeMod.Tests
+{
+    public class SkillTests
+    {
+        private static void Primary(PlayerCharacterMasterController input, bool down) => input.primary = down;
+        private static void Secondary(PlayerCharacterMasterController input, bool down) => input.secondary = down;
+        private static void Utility(PlayerCharacterMasterController input, bool down) => input.utility = down;
+        private static void Special(PlayerCharacterMasterController input, bool down) => input.special = down;
+        private static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
+        private static EntityStates.EntityState BodyState(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body").state;
+
+        [Fact]
+        public void WhileHoveringWithATargetThePrimaryFiresAWispThatAddsADiveBombStock()
+        {
+            Game.Start();
+            var (player, enemy, input) = Game.Spawn(10f);
+            Game.Press(input, Jump, 0.5f);
+            Game.Press(input, Jump, 0.3f);
+            Assert.Same(BansheeSurvivor.fireOrbSkillDef, player.skillLocator.primary.skillDef);
+            Game.Press(input, Primary, 1f);
+            Assert.Equal(24f, Game.Missing(enemy), 3);
+            Assert.Equal(1, player.skillLocator.secondary.stock);
+        }
+
+        [Fact]
+        public void TheWispSkillNeedsATrackedTargetAndTheStockMessageStopsAtTheMaximum()
+        {
+            Game.Start();
+            var (player, _, _) = Game.Spawn(10f);
+            GenericSkill primary = player.skillLocator.primary;
+            primary.SetSkillOverride(this, BansheeSurvivor.fireOrbSkillDef, GenericSkill.SkillOverridePriority.Contextual);
+            Assert.False(primary.CanExecute());
+
+            GenericSkill secondary = player.skillLocator.secondary;
+            secondary.stock = 9;
+            NetworkInstanceId id = player.GetComponent<NetworkIdentity>().netId;
+            new SyncSecondaryStock(id).Send(NetworkDestination.Clients);
+            new SyncSecondaryStock(id).Send(NetworkDestination.Clients);
+            Assert.Equal(10, secondary.stock);
+        }
+
+        [Fact]
+        public void DiveBombIsRefusedOnTheGroundAndWithoutStock()
+        {
+            Game.Start();
+            var (player, _, input) = Game.Spawn(10f);
+            player.skillLocator.secondary.stock = 3;
+            Game.Press(input, Secondary, 0.2f);
+            Assert.IsType<MainState>(BodyState(player));
+            player.skillLocator.secondary.stock = 0;
+            Game.Press(input, Jump, 0.2f);
+            Game.Press(input, Secondary, 0.2f);
+            Assert.IsType<MainState>(BodyState(player));
+        }
+
+        [Fact]
+        public void DiveBombBlastsFromStockAndDropStunsAndSpendsAllStockThenWaitsItsGate()
+        {
+            Game.Start();
+            var (player, near, input) = Game.Spawn(7.5f);
+            CharacterBody far = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(0f, 0f, -9f), TeamIndex.Monster);
+            input.aimDirection = Vector3.down;
+            player.skillLocator.secondary.stock = 3;
+            Game.Press(input, Jump, 0.3f);
+            Game.Press(input, Secondary, 0.58f);
+            Assert.IsType<Divebomb>(BodyState(player));
+            float drop = player.transform.position.y;
+            Host.Step(0.5f);
+
+            Assert.InRange(Game.Missing(near), 12f * 3f * (2.5f + (drop - 0.5f) / 100f), 12f * 3f * (2.5f + (drop + 0.5f) / 100f));
+            Assert.Equal(0f, Game.Missing(far));
+            Assert.Equal(DamageType.Stun1s, near.healthComponent.lastDamage.damageType.damageType);
+            Assert.Equal(DamageSource.Secondary, near.healthComponent.lastDamage.damageType.damageSource);
+            Assert.Equal(0, player.skillLocator.secondary.stock);
+            Assert.IsType<MainState>(BodyState(player));
+
+            player.skillLocator.secondary.stock = 1;
+            Game.Press(input, Jump, 0.2f);
+            Game.Press(input, Secondary, 0.1f);
+            Assert.IsType<MainState>(BodyState(player));
+            Host.Step(5f);
+            Game.Press(input, Jump, 0.2f);
+            Game.Press(input, Secondary, 0.1f);
+            Assert.IsType<Divebomb>(BodyState(player));
+        }
+
+        [Fact]
+        public void ThrusterDashesAtFourTimesMoveSpeedInvincibleWithTheWispOnThePrimary()
+        {
+            Game.Start();
+            var (player, enemy, input) = Game.Spawn(10f);
+            input.moveVector = Vector3.forward;
+            Game.Press(input, Utility, Host.tick);
+            Assert.Equal(28f, player.characterMotor.velocity.z, 3);
+            Assert.True(player.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
+            Assert.Same(BansheeSurvivor.fireOrbSkillDef, player.skillLocator.primary.skillDef);
+            Assert.True(player.GetComponent<BansheeComponent>().GetThrustersEnabled());
+            Assert.Equal(1, player.skillLocator.utility.stock);
+            player.healthComponent.TakeDamage(new DamageInfo { damage = 50f });
+            Assert.Equal(player.healthComponent.fullHealth, player.healthComponent.health);
+            Host.Step(1f);
+            Assert.Equal(24f, Game.Missing(enemy), 3);
+            Assert.False(player.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
+            Assert.NotSame(BansheeSurvivor.fireOrbSkillDef, player.skillLocator.primary.skillDef);
+        }
+
+        [Fact]
+        public void ExpThrusterChargesHoldingHeightThenBurstsWithFourWisps()
+        {
+            Game.Start();
+            var (player, enemy, input) = Game.Spawn(10f);
+            GenericSkill utility = player.skillLocator.utility;
+            utility.SetBaseSkill(utility.skillFamily.variants[1].skillDef);
+            Game.Press(input, Jump, 0.3f);
+            Game.Press(input, Utility, 0.5f);
+            Assert.Equal(0f, player.characterMotor.velocity.y);
+            Assert.True(player.HasBuff(RoR2Content.Buffs.SmallArmorBoost));
+            Assert.True(player.GetComponent<BansheeComponent>().GetThrustersEnabled());
+            ChildLocator locator = player.modelLocator.modelTransform.GetComponent<ChildLocator>();
+            Vector3 average = (locator.FindChild("ThrusterLeft").position + locator.FindChild("ThrusterRight").position + locator.FindChild("ThrusterBackLeft").position + locator.FindChild("ThrusterBackRight").position) * 0.25f;
+            Assert.Equal(average, locator.FindChild("ThrusterModel").GetComponentsInChildren<ScaleParticleSystemDuration>().Single().transform.position);
+
+            Host.Step(0.36f);
+            Assert.IsType<EntityStates.Idle>(EntityStateMachine.FindByCustomName(player.gameObject, "Dash").state);
+            Assert.InRange(player.characterMotor.velocity.z, 0.2f * 25f * 7f - 1f, 0.2f * 25f * 7f);
+            Assert.False(player.HasBuff(RoR2Content.Buffs.SmallArmorBoost));
+            Host.Step(1f);
+            Assert.Equal(4 * 24f, Game.Missing(enemy), 3);
+        }
+
+        [Fact]
+        public void CalGrenadeLeavesABlackHoleThatCollapsesAfterTwoSeconds()
+        {
+            Game.Start();
+            var (_, enemy, input) = Game.Spawn(4f);
+            Game.Press(input, Special, 1.5f);
+            Assert.Equal(0f, Game.Missing(enemy));
+            Host.Step(1f);
+            Assert.Equal(84f, Game.Missing(enemy), 3);
+            Assert.Equal(DamageSource.Special, enemy.healthComponent.lastDamage.damageType.damageSource);
+        }
+
+        [Fact]
+        public void TheBlackHoleBlastsOnlyWithinItsRadius()
+        {
+            Game.Start();
+            var (_, near, input) = Game.Spawn(18f);
+            CharacterBody far = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(0f, 0f, -2f), TeamIndex.Monster);
+            input.aimDirection = new Vector3(0f, -0.281f, 1f);
+            Game.Press(input, Special, 3f);
+            Assert.Equal(84f, Game.Missing(near), 3);
+            Assert.Equal(0f, Game.Missing(far));
+        }
+
+        [Fact]
+        public void WithTheScepterHeldCalamitasThrowsThreeGrenadesWithLongerStrongerWiderHoles()
+        {
+            Game.Start(null, typeof(AncientScepter.AncientScepterMain));
+            var (player, enemy, input) = Game.Spawn(4f);
+            CharacterBody side = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(-18f, 0f, 4f), TeamIndex.Monster);
+            player.inventory.GiveItem(AncientScepter.AncientScepterItem.instance.itemDef);
+            Host.Step(Host.tick);
+            Assert.Same(BansheeSurvivor.gravityNuke, player.skillLocator.special.skillDef);
+
+            Game.Press(input, Special, Host.tick);
+            var grenades = Host.Live<ProjectileController>().ToList();
+            Assert.Equal(3, grenades.Count);
+            Assert.Equal(new[] { -30f, 0f, 30f }, grenades.Select(g => Mathf.RoundToInt(g.transform.rotation.eulerAngles.y)).OrderBy(a => a).Select(a => (float)a));
+            Host.Step(4.5f);
+            Assert.Equal(0f, Game.Missing(enemy));
+            Host.Step(1f);
+            Assert.Equal(168f, Game.Missing(enemy), 3);
+            Assert.Equal(0f, Game.Missing(side));
+        }
+    }
+}
