@@ -133,15 +133,17 @@ namespace EntityStates
             ProcessJump();
             jumpInputReceived = false;
             if (!skillLocator) return;
-            HandleSkill(skillLocator.primary, inputBank.skill1);
-            HandleSkill(skillLocator.secondary, inputBank.skill2);
-            HandleSkill(skillLocator.utility, inputBank.skill3);
-            HandleSkill(skillLocator.special, inputBank.skill4);
+            HandleSkill(skillLocator.primary, ref inputBank.skill1);
+            HandleSkill(skillLocator.secondary, ref inputBank.skill2);
+            HandleSkill(skillLocator.utility, ref inputBank.skill3);
+            HandleSkill(skillLocator.special, ref inputBank.skill4);
         }
 
-        private static void HandleSkill(GenericSkill slot, InputBankTest.ButtonState button)
+        /// <summary>A held button uses the skill whenever it can; a must-press skill takes each press once.</summary>
+        private static void HandleSkill(GenericSkill slot, ref InputBankTest.ButtonState button)
         {
-            if (slot && slot.skillDef && (slot.skillDef.mustKeyPress ? button.justPressed : button.down)) slot.ExecuteIfReady();
+            if (slot && slot.skillDef && button.down && (!slot.skillDef.mustKeyPress || !button.hasPressBeenClaimed) && slot.ExecuteIfReady())
+                button.hasPressBeenClaimed = true;
         }
 
         public virtual void ProcessJump()

@@ -203,10 +203,15 @@ namespace RoR2
     {
         public struct ButtonState
         {
-            public bool down, wasDown;
+            public bool down, wasDown, hasPressBeenClaimed;
             public bool justPressed => down && !wasDown;
             public bool justReleased => !down && wasDown;
-            public void PushState(bool newState) { wasDown = down; down = newState; }
+            public void PushState(bool newState)
+            {
+                if (!newState) hasPressBeenClaimed = false;
+                wasDown = down;
+                down = newState;
+            }
         }
         [NonSerialized] public ButtonState skill1, skill2, skill3, skill4, jump, sprint;
         [NonSerialized] public Vector3 moveVector;
