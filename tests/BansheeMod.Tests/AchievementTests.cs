@@ -9,7 +9,6 @@ namespace BansheeMod.Tests
     {
         private const string unlock = "CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT";
         private const string mastery = "CYRAVIO_BANSHEE_masteryAchievement";
-        private static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
         private static UserProfile Profile => Host.localUser.userProfile;
 
         [Fact]
@@ -21,8 +20,8 @@ namespace BansheeMod.Tests
             Assert.False(Profile.HasSurvivorUnlocked(survivor));
 
             var (_, _, input) = Game.Spawn(30f);
-            Game.Press(input, Jump, 0.5f);
-            Game.Press(input, Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.5f);
             Host.ChargeTeleporter();
             Assert.True(Profile.HasAchievement(unlock));
             Assert.True(Profile.HasSurvivorUnlocked(survivor));
@@ -33,11 +32,11 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (_, _, input) = Game.Spawn(30f);
-            Game.Press(input, Jump, 1.5f);
+            Game.Press(input, Game.Jump, 1.5f);
             Host.ChargeTeleporter();
             Assert.False(Profile.HasAchievement(unlock));
 
-            Game.Press(input, Jump, 1.5f);
+            Game.Press(input, Game.Jump, 1.5f);
             Host.StartStage();
             Host.ChargeTeleporter();
             Assert.True(Profile.HasAchievement(unlock));

@@ -36,6 +36,12 @@ namespace BansheeMod.Tests
             return (player, enemy, player.master.GetComponent<PlayerCharacterMasterController>());
         }
 
+        internal static void Primary(PlayerCharacterMasterController input, bool down) => input.primary = down;
+        internal static void Secondary(PlayerCharacterMasterController input, bool down) => input.secondary = down;
+        internal static void Utility(PlayerCharacterMasterController input, bool down) => input.utility = down;
+        internal static void Special(PlayerCharacterMasterController input, bool down) => input.special = down;
+        internal static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
+
         /// <summary>Presses a button for one tick, then plays on until the time is up.</summary>
         internal static void Press(PlayerCharacterMasterController input, Action<PlayerCharacterMasterController, bool> button, float seconds)
         {

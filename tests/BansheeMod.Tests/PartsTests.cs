@@ -10,8 +10,6 @@ namespace BansheeMod.Tests
 {
     public class PartsTests
     {
-        private static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
-        private static void Secondary(PlayerCharacterMasterController input, bool down) => input.secondary = down;
 
         [Fact]
         public void TheDefaultSkinGivesTheFiveRenderersTheirMaterialsAndMeshes()
@@ -63,8 +61,8 @@ namespace BansheeMod.Tests
             Game.Start();
             var (player, _, input) = Game.Spawn(30f);
             player.skillLocator.secondary.stock = 2;
-            Game.Press(input, Jump, 0.3f);
-            Game.Press(input, Secondary, 0.3f);
+            Game.Press(input, Game.Jump, 0.3f);
+            Game.Press(input, Game.Secondary, 0.3f);
             Host.OutOfBounds(player);
             Assert.Equal(6f, player.transform.position.y, 3);
             Host.Step(0.4f);

@@ -10,8 +10,6 @@ namespace BansheeMod.Tests
 {
     public class PlayTests
     {
-        private static void Primary(PlayerCharacterMasterController input, bool down) => input.primary = down;
-        private static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
         private static EntityStateMachine Machine(CharacterBody body, string name) => EntityStateMachine.FindByCustomName(body.gameObject, name);
 
         [Fact]
@@ -19,11 +17,11 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (player, enemy, input) = Game.Spawn();
-            Game.Press(input, Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
             Assert.Equal(30f, Game.Missing(enemy), 3);
-            Game.Press(input, Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
             Assert.Equal(60f, Game.Missing(enemy), 3);
-            Game.Press(input, Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
             Assert.Equal(96f, Game.Missing(enemy), 3);
             Assert.True(player.transform.position.z > enemy.transform.position.z);
             Assert.Equal(LayerIndex.GetAppropriateFakeLayerForTeam(TeamIndex.Player).intVal, player.gameObject.layer);
@@ -38,9 +36,9 @@ namespace BansheeMod.Tests
             Game.Start();
             var (player, enemy, input) = Game.Spawn(2f);
             player.skillLocator.primary.SetBaseSkill(player.skillLocator.primary.skillFamily.variants[1].skillDef);
-            Game.Press(input, Primary, 0.9f);
-            Game.Press(input, Primary, 0.9f);
-            Game.Press(input, Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
+            Game.Press(input, Game.Primary, 0.9f);
             Assert.Equal(96f, Game.Missing(enemy), 3);
             Assert.True(player.transform.position.y > 3f);
             Assert.Equal(0f, player.transform.position.z, 3);
@@ -51,8 +49,8 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (player, enemy, input) = Game.Spawn();
-            Game.Press(input, Primary, 1.5f);
-            Game.Press(input, Primary, 0.9f);
+            Game.Press(input, Game.Primary, 1.5f);
+            Game.Press(input, Game.Primary, 0.9f);
             Assert.Equal(60f, Game.Missing(enemy), 3);
             Assert.Equal(0f, player.transform.position.z, 3);
         }
@@ -64,8 +62,8 @@ namespace BansheeMod.Tests
             var (player, _, input) = Game.Spawn(30f);
             var thrusters = player.GetComponent<BansheeComponent>();
             Assert.False(thrusters.GetThrustersEnabled());
-            Game.Press(input, Jump, 0.5f);
-            Game.Press(input, Jump, 0.4f);
+            Game.Press(input, Game.Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.4f);
             Assert.IsType<UmbrellaOn>(Machine(player, "Umbrella").state);
             Assert.Equal(-1f, player.characterMotor.velocity.y, 2);
             Assert.True(thrusters.GetThrustersEnabled());
@@ -80,14 +78,14 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (player, _, input) = Game.Spawn(30f);
-            Game.Press(input, Jump, 0.5f);
-            Game.Press(input, Jump, 0.2f);
-            Game.Press(input, Jump, 0.1f);
+            Game.Press(input, Game.Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.2f);
+            Game.Press(input, Game.Jump, 0.1f);
             Assert.IsType<Idle>(Machine(player, "Umbrella").state);
 
             Host.localUser.userProfile.toggleArtificerHover = false;
             Host.Step(2f);
-            Game.Press(input, Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.5f);
             input.jump = true;
             Host.Step(0.5f);
             Assert.IsType<UmbrellaOn>(Machine(player, "Umbrella").state);

@@ -14,11 +14,6 @@ namespace BansheeMod.Tests
 {
     public class SkillTests
     {
-        private static void Primary(PlayerCharacterMasterController input, bool down) => input.primary = down;
-        private static void Secondary(PlayerCharacterMasterController input, bool down) => input.secondary = down;
-        private static void Utility(PlayerCharacterMasterController input, bool down) => input.utility = down;
-        private static void Special(PlayerCharacterMasterController input, bool down) => input.special = down;
-        private static void Jump(PlayerCharacterMasterController input, bool down) => input.jump = down;
         private static EntityStates.EntityState BodyState(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body").state;
 
         [Fact]
@@ -26,10 +21,10 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (player, enemy, input) = Game.Spawn(10f);
-            Game.Press(input, Jump, 0.5f);
-            Game.Press(input, Jump, 0.3f);
+            Game.Press(input, Game.Jump, 0.5f);
+            Game.Press(input, Game.Jump, 0.3f);
             Assert.Same(BansheeSurvivor.fireOrbSkillDef, player.skillLocator.primary.skillDef);
-            Game.Press(input, Primary, 1f);
+            Game.Press(input, Game.Primary, 1f);
             Assert.Equal(24f, Game.Missing(enemy), 3);
             Assert.Equal(1, player.skillLocator.secondary.stock);
         }
@@ -57,11 +52,11 @@ namespace BansheeMod.Tests
             Game.Start();
             var (player, _, input) = Game.Spawn(10f);
             player.skillLocator.secondary.stock = 3;
-            Game.Press(input, Secondary, 0.2f);
+            Game.Press(input, Game.Secondary, 0.2f);
             Assert.IsType<MainState>(BodyState(player));
             player.skillLocator.secondary.stock = 0;
-            Game.Press(input, Jump, 0.2f);
-            Game.Press(input, Secondary, 0.2f);
+            Game.Press(input, Game.Jump, 0.2f);
+            Game.Press(input, Game.Secondary, 0.2f);
             Assert.IsType<MainState>(BodyState(player));
         }
 
@@ -73,8 +68,8 @@ namespace BansheeMod.Tests
             CharacterBody far = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(0f, 0f, -9f), TeamIndex.Monster);
             input.aimDirection = Vector3.down;
             player.skillLocator.secondary.stock = 3;
-            Game.Press(input, Jump, 0.3f);
-            Game.Press(input, Secondary, 0.58f);
+            Game.Press(input, Game.Jump, 0.3f);
+            Game.Press(input, Game.Secondary, 0.58f);
             Assert.IsType<Divebomb>(BodyState(player));
             float drop = player.transform.position.y;
             Host.Step(0.5f);
@@ -87,12 +82,12 @@ namespace BansheeMod.Tests
             Assert.IsType<MainState>(BodyState(player));
 
             player.skillLocator.secondary.stock = 1;
-            Game.Press(input, Jump, 0.2f);
-            Game.Press(input, Secondary, 0.1f);
+            Game.Press(input, Game.Jump, 0.2f);
+            Game.Press(input, Game.Secondary, 0.1f);
             Assert.IsType<MainState>(BodyState(player));
             Host.Step(5f);
-            Game.Press(input, Jump, 0.2f);
-            Game.Press(input, Secondary, 0.1f);
+            Game.Press(input, Game.Jump, 0.2f);
+            Game.Press(input, Game.Secondary, 0.1f);
             Assert.IsType<Divebomb>(BodyState(player));
         }
 
@@ -102,7 +97,7 @@ namespace BansheeMod.Tests
             Game.Start();
             var (player, enemy, input) = Game.Spawn(10f);
             input.moveVector = Vector3.forward;
-            Game.Press(input, Utility, Host.tick);
+            Game.Press(input, Game.Utility, Host.tick);
             Assert.Equal(28f, player.characterMotor.velocity.z, 3);
             Assert.True(player.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
             Assert.Same(BansheeSurvivor.fireOrbSkillDef, player.skillLocator.primary.skillDef);
@@ -123,8 +118,8 @@ namespace BansheeMod.Tests
             var (player, enemy, input) = Game.Spawn(10f);
             GenericSkill utility = player.skillLocator.utility;
             utility.SetBaseSkill(utility.skillFamily.variants[1].skillDef);
-            Game.Press(input, Jump, 0.3f);
-            Game.Press(input, Utility, 0.5f);
+            Game.Press(input, Game.Jump, 0.3f);
+            Game.Press(input, Game.Utility, 0.5f);
             Assert.Equal(0f, player.characterMotor.velocity.y);
             Assert.True(player.HasBuff(RoR2Content.Buffs.SmallArmorBoost));
             Assert.True(player.GetComponent<BansheeComponent>().GetThrustersEnabled());
@@ -145,7 +140,7 @@ namespace BansheeMod.Tests
         {
             Game.Start();
             var (_, enemy, input) = Game.Spawn(4f);
-            Game.Press(input, Special, 1.5f);
+            Game.Press(input, Game.Special, 1.5f);
             Assert.Equal(0f, Game.Missing(enemy));
             Host.Step(1f);
             Assert.Equal(84f, Game.Missing(enemy), 3);
@@ -159,7 +154,7 @@ namespace BansheeMod.Tests
             var (_, near, input) = Game.Spawn(18f);
             CharacterBody far = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(0f, 0f, -2f), TeamIndex.Monster);
             input.aimDirection = new Vector3(0f, -0.281f, 1f);
-            Game.Press(input, Special, 3f);
+            Game.Press(input, Game.Special, 3f);
             Assert.Equal(84f, Game.Missing(near), 3);
             Assert.Equal(0f, Game.Missing(far));
         }
@@ -174,7 +169,7 @@ namespace BansheeMod.Tests
             Host.Step(Host.tick);
             Assert.Same(BansheeSurvivor.gravityNuke, player.skillLocator.special.skillDef);
 
-            Game.Press(input, Special, Host.tick);
+            Game.Press(input, Game.Special, Host.tick);
             var grenades = Host.Live<ProjectileController>().ToList();
             Assert.Equal(3, grenades.Count);
             Assert.Equal(new[] { -30f, 0f, 30f }, grenades.Select(g => Mathf.RoundToInt(g.transform.rotation.eulerAngles.y)).OrderBy(a => a).Select(a => (float)a));
