@@ -30,7 +30,6 @@ namespace Stubs
 
         /// <summary>The live, active components of the scene of that type.</summary>
         public static IEnumerable<T> Live<T>() => SceneObjects().Where(r => r.activeSelf).SelectMany(r => r.GetComponentsInChildren<T>());
-        internal static IEnumerable<Component> SceneComponents() => Live<Component>();
 
         /// <summary>
         /// Starts a fresh game: the chainloader finds and creates each plug-in (all are listed first, as

@@ -77,10 +77,6 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         private void Log(string level, object data) { lines.Add($"[{level}:{SourceName}] {data}"); Console.Error.WriteLine(lines.Last()); }
         public void LogError(object data) => Log("Error", data);
-        public void LogWarning(object data) => Log("Warning", data);
-        public void LogInfo(object data) => Log("Info", data);
-        public void LogMessage(object data) => Log("Message", data);
-        public void LogDebug(object data) => Log("Debug", data);
     }
 }
 
@@ -140,8 +136,6 @@ namespace BepInEx.Configuration
             Save();
             return entry;
         }
-
-        public IEnumerable<ConfigEntryBase> Entries => entries;
 
         public void Save()
         {

@@ -13,7 +13,7 @@ namespace RoR2
 
     public class CharacterBody : MonoBehaviour
     {
-        [Flags] public enum BodyFlags { None = 0, IgnoreFallDamage = 1, Mechanical = 2 }
+        [Flags] public enum BodyFlags { None = 0, IgnoreFallDamage = 1 }
 
         public string baseNameToken, subtitleNameToken;
         public Texture portraitIcon;
@@ -33,8 +33,6 @@ namespace RoR2
         private readonly Dictionary<BuffDef, int> buffs = new Dictionary<BuffDef, int>();
 
         public float maxHealth { get; private set; }
-        public float regen { get; private set; }
-        public float maxShield { get; private set; }
         public float moveSpeed { get; private set; }
         public float acceleration { get; private set; }
         public float jumpPower { get; private set; }
@@ -51,7 +49,6 @@ namespace RoR2
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public Inventory inventory => master ? master.inventory : GetComponent<Inventory>();
-        public bool hasEffectiveAuthority => true;
         public Vector3 footPosition => transform.position;
         public Vector3 corePosition => transform.position + Vector3.up * radius;
         public Vector3 aimOrigin => corePosition;
@@ -65,8 +62,6 @@ namespace RoR2
         {
             float levels = level - 1f;
             maxHealth = baseMaxHealth + levelMaxHealth * levels;
-            regen = baseRegen + levelRegen * levels;
-            maxShield = baseMaxShield + levelMaxShield * levels;
             moveSpeed = baseMoveSpeed + levelMoveSpeed * levels;
             acceleration = baseAcceleration;
             jumpPower = baseJumpPower + levelJumpPower * levels;
@@ -245,7 +240,6 @@ namespace RoR2
         public struct NameTransformPair { public string name; public Transform transform; }
         public NameTransformPair[] transformPairs = new NameTransformPair[0];
         public Transform FindChild(string childName) => transformPairs.FirstOrDefault(p => p.name == childName).transform;
-        public GameObject FindChildGameObject(string childName) => FindChild(childName)?.gameObject;
     }
 
     public class HurtBox : MonoBehaviour
@@ -311,7 +305,6 @@ namespace RoR2
     public struct LayerIndex
     {
         public int intVal;
-        public static LayerIndex defaultLayer => new LayerIndex { intVal = 0 };
         public static LayerIndex GetAppropriateFakeLayerForTeam(TeamIndex team) => new LayerIndex { intVal = team == TeamIndex.Player ? 22 : 23 };
         public static class CommonMasks { public static LayerMask bullet => 1; }
     }
@@ -324,7 +317,7 @@ namespace RoR2
 
     public class CameraTargetParams : MonoBehaviour
     {
-        public enum AimType { Standard, FirstPerson, Aura, Sprinting, OverTheShoulder }
+        public enum AimType { Standard, Aura }
         public CharacterCameraParams cameraParams;
         [NonSerialized] public readonly List<AimRequest> aimRequests = new List<AimRequest>();
 

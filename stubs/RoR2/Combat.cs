@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 
 namespace RoR2
 {
-    [Flags] public enum DamageType : ulong { Generic = 0, Stun1s = 1 << 5, BypassArmor = 1 << 1 }
+    [Flags] public enum DamageType : ulong { Generic = 0, Stun1s = 1 << 5 }
     public enum DamageSource { NoneSpecified, Primary, Secondary, Utility, Special }
     public enum DamageColorIndex { Default, Bleed, Item }
     public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf }
@@ -199,7 +199,7 @@ namespace RoR2
         public bool filterByLoS;
         public Vector3 searchOrigin, searchDirection;
         public SortMode sortMode;
-        public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, maxAngleFilter = 180f;
+        public float maxDistanceFilter = float.PositiveInfinity, maxAngleFilter = 180f;
         private List<HurtBox> candidates = new List<HurtBox>();
 
         /// <summary>Takes the live hurt boxes of the masked teams within the distance and angle; the flat world blocks no sight line above ground.</summary>
@@ -207,7 +207,7 @@ namespace RoR2
         {
             candidates = Stubs.Host.Live<HurtBox>()
                 .Where(h => h.isBullseye && h.healthComponent && h.healthComponent.alive && teamMaskFilter.HasTeam(h.teamIndex))
-                .Where(h => { float d = Vector3.Distance(h.transform.position, searchOrigin); return d >= minDistanceFilter && d <= maxDistanceFilter; })
+                .Where(h => Vector3.Distance(h.transform.position, searchOrigin) <= maxDistanceFilter)
                 .Where(h => searchDirection == Vector3.zero || Vector3.Angle(searchDirection, h.transform.position - searchOrigin) <= maxAngleFilter)
                 .Where(h => !filterByLoS || h.transform.position.y >= 0f)
                 .ToList();
@@ -237,9 +237,8 @@ namespace RoR2
 
     public static class Util
     {
-        /// <summary>Every sound event played, newest last.</summary>
-        public static readonly List<string> soundsPlayed = new List<string>();
-        public static uint PlaySound(string soundString, GameObject gameObject) { soundsPlayed.Add(soundString); return 0; }
+        /// <summary>No sound is played here.</summary>
+        public static uint PlaySound(string soundString, GameObject gameObject) => 0;
         public static bool CheckRoll(float percentChance, CharacterMaster master = null) => percentChance > 0f && UnityEngine.Random.value * 100f < percentChance;
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(forward);
         public static GameObject FindNetworkObject(NetworkInstanceId id) => NetworkIdentity.Find(id);

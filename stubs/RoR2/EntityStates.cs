@@ -15,7 +15,6 @@ namespace EntityStates
         private Type _stateType;
         public SerializableEntityStateType(Type stateType) { _stateType = stateType; }
         public Type stateType => _stateType;
-        public string typeName => _stateType?.FullName;
     }
 
     public class EntityState
@@ -101,8 +100,6 @@ namespace EntityStates
     public class BaseSkillState : BaseState
     {
         public GenericSkill activatorSkillSlot;
-        protected bool IsKeyDownAuthority() => activatorSkillSlot && inputBank && (activatorSkillSlot == skillLocator.primary ? inputBank.skill1.down
-            : activatorSkillSlot == skillLocator.secondary ? inputBank.skill2.down : activatorSkillSlot == skillLocator.utility ? inputBank.skill3.down : inputBank.skill4.down);
     }
 
     /// <summary>Moves by the input, jumps on a jump press and uses each skill whose button is down.</summary>

@@ -138,7 +138,6 @@ namespace RoR2
             survivorDefs.Clear();
             survivorDefs.AddRange(ContentManager.allLoadedContentPacks.SelectMany(p => p.survivorDefs).OrderBy(s => s.desiredSortPosition));
         }
-        public static SurvivorDef FindSurvivorDefFromBody(GameObject body) => survivorDefs.FirstOrDefault(s => s.bodyPrefab == body);
     }
 
     public static class UnlockableCatalog
@@ -170,14 +169,12 @@ namespace RoR2
     public class SkinDef : ScriptableObject
     {
         public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
-        public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
         public string nameToken;
         public Sprite icon;
         public GameObject rootObject;
         public SkinDef[] baseSkins = new SkinDef[0];
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public MeshReplacement[] meshReplacements = new MeshReplacement[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
         public UnlockableDef unlockableDef;
 
         /// <summary>Finds each renderer by its path under rootObject and gives it the skin's material and mesh.</summary>

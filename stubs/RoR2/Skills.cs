@@ -146,7 +146,6 @@ namespace RoR2
             finalRechargeInterval = skillDef ? Mathf.Min(skillDef.baseRechargeInterval, Mathf.Max(0.5f, skillDef.baseRechargeInterval * cooldownScale - flatCooldownReduction)) + temporaryCooldownPenalty : 0f;
 
         public void RemoveAllStocks() => stock = 0;
-        public void DeductStock(int count) => stock = Mathf.Max(0, stock - count);
 
         /// <summary>Adds rechargeStock each time the stopwatch passes the interval, while below max stock.</summary>
         public void RunRecharge(float dt)

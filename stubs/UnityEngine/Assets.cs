@@ -19,7 +19,6 @@ namespace UnityEngine
         private AssetBundle(Stubs.AssetFile file) { this.file = file; }
         public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle(new Stubs.AssetFile(path)) { name = Path.GetFileName(path) } : null;
         public T LoadAsset<T>(string name) where T : Object => file.Has(name) ? file.Load<T>(name) : null;
-        public string[] GetAllAssetNames() => file.Keys.ToArray();
     }
 
     public static class Resources

@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         private static uint nextId = 1;
         internal static readonly Dictionary<uint, GameObject> spawned = new Dictionary<uint, GameObject>();
         public NetworkInstanceId netId { get; private set; }
-        public bool hasAuthority => true;
 
         private void Awake()
         {
@@ -29,19 +28,7 @@ namespace UnityEngine.Networking
         internal static void Reset() => spawned.Clear();
     }
 
-    public class NetworkBehaviour : MonoBehaviour
-    {
-        public bool isServer => NetworkServer.active;
-        public bool hasAuthority => true;
-        public bool isLocalPlayer => true;
-    }
-
     public static class NetworkServer
-    {
-        public static bool active => true;
-    }
-
-    public static class NetworkClient
     {
         public static bool active => true;
     }
@@ -53,10 +40,7 @@ namespace UnityEngine.Networking
         public NetworkWriter() { writer = new BinaryWriter(stream); }
         public void Write(NetworkInstanceId id) => writer.Write(id.Value);
         public void Write(Vector3 v) { writer.Write(v.x); writer.Write(v.y); writer.Write(v.z); }
-        public void Write(uint v) => writer.Write(v);
         public void Write(int v) => writer.Write(v);
-        public void Write(float v) => writer.Write(v);
-        public void Write(bool v) => writer.Write(v);
         public byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
     }
 
@@ -66,9 +50,6 @@ namespace UnityEngine.Networking
         public NetworkReader(byte[] buffer) { reader = new BinaryReader(new MemoryStream(buffer)); }
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(reader.ReadUInt32());
         public Vector3 ReadVector3() => new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-        public uint ReadUInt32() => reader.ReadUInt32();
         public int ReadInt32() => reader.ReadInt32();
-        public float ReadSingle() => reader.ReadSingle();
-        public bool ReadBoolean() => reader.ReadBoolean();
     }
 }

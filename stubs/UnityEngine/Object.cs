@@ -41,9 +41,7 @@ namespace UnityEngine
             else if (obj is Component c) c.gameObject.RemoveComponent(c);
             else obj.destroyed = true;
         }
-        public static void Destroy(Object obj, float delay) => Destroy(obj);
         public static void DestroyImmediate(Object obj) => Destroy(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Destroy(obj);
 
         public static T Instantiate<T>(T original) where T : Object => Clone(original, null, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -144,8 +142,6 @@ namespace UnityEngine
             }
             return value;
         }
-
-        public static T FindObjectOfType<T>() where T : Object => Stubs.Host.SceneComponents().OfType<T>().FirstOrDefault();
     }
 
     public class ScriptableObject : Object
@@ -165,7 +161,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer;
         public bool activeSelf { get; internal set; } = true;
-        public string tag = "Untagged";
         /// <summary>True for a root that lives in the scene; loaded assets and prefabs are not.</summary>
         internal bool sceneRoot;
 
@@ -224,15 +219,6 @@ namespace UnityEngine
             list.AddRange(go.components.OfType<T>());
             foreach (Transform child in go.transform.children) Collect(child.gameObject, includeInactive, list);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
 
         public void SetActive(bool value)
         {
@@ -268,8 +254,6 @@ namespace UnityEngine
             if (transform.parent != null) transform.parent.children.Remove(transform);
             destroyed = true;
         }
-
-        public static GameObject Find(string name) => Stubs.Host.SceneObjects().FirstOrDefault(g => g.name == name);
     }
 
     public class Component : Object
@@ -277,7 +261,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
@@ -285,7 +268,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         internal virtual void Wake() { }
     }
 
@@ -303,7 +285,6 @@ namespace UnityEngine
                 if (awoken && gameObject.inScene && gameObject.activeInHierarchy) Message(value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 
         internal override void Wake()
         {
@@ -327,10 +308,7 @@ namespace UnityEngine
         }
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-        public void Invoke(string methodName, float time) => Message(methodName);
-    }
+    public class MonoBehaviour : Behaviour { }
 
     public class Transform : Component, IEnumerable
     {
@@ -380,17 +358,14 @@ namespace UnityEngine
             get => parent == null ? localPosition : parent.TransformPoint(localPosition);
             set => localPosition = parent == null ? value : parent.InverseTransformPoint(value);
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : l.x / s.x, s.y == 0 ? 0 : l.y / s.y, s.z == 0 ? 0 : l.z / s.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right => rotation * Vector3.right;
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
     }
 }

@@ -98,7 +98,6 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
-    public class MeshFilter : Component { public Mesh sharedMesh; }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color; }
     public class ParticleSystemRenderer : Renderer { }
 
@@ -185,7 +184,5 @@ namespace UnityEngine
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) ? (float)v : 0f;
         public int GetLayerIndex(string layerName) => Math.Abs(layerName.GetHashCode() % 16);
         public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer) => playing[layer.ToString()] = stateName;
-        public void Play(string stateName, int layer) => playing[layer.ToString()] = stateName;
-        public void Update(float deltaTime) { }
     }
 }
