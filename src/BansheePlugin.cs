@@ -33,6 +33,8 @@ namespace BansheeMod
 
             BansheeConfig.Init();
             BansheeAssets.Init();
+            // The keyword texts go in before the survivor prints its tokens to Banshee.txt.
+            Tokens.AddKeywordTokens();
             new BansheeSurvivor().Initialize();
             NetworkingAPI.RegisterMessageType<SyncSecondaryStock>();
 

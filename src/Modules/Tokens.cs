@@ -7,11 +7,10 @@ namespace BansheeMod.Modules
         public const string aerodynamicKeyword = "CYRAVIO_BANSHEE_KEYWORD_AERODYNAMIC";
 
         /// <summary>
-        /// The keyword texts are registered when an achievement token is first built, which the
-        /// survivor's tokens do before they are printed. Omen sends the wisp of the umbrella's third swing and
-        /// the thrusters; Aerodynamic is Dive Bomb's airborne-only rule; Agile is the game's own.
+        /// Omen sends the wisp of the umbrella's third swing and of the thrusters; Aerodynamic is Dive
+        /// Bomb's airborne-only rule; Agile is the game's own.
         /// </summary>
-        static Tokens()
+        public static void AddKeywordTokens()
         {
             Language.Add(agileKeyword, "<style=cKeywordName>Agile</style><style=cSub>The skill can be used while sprinting.</style>");
             Language.Add(omenKeyword, "<style=cKeywordName>Omen</style><style=cSub>Sends an <style=cIsUtility>Ethereal Wisp</style> at the nearest enemy.</style>");

@@ -19,6 +19,7 @@ namespace BansheeMod.Tests
             string written = File.ReadAllText(Path.Combine(Path.GetDirectoryName(BansheePlugin.instance.Info.Location), "Banshee.txt"));
             Assert.Contains("\"CYRAVIO_BANSHEE_SECONDARY_DIVE_DESCRIPTION\" : \"<style=cIsUtility>Aerodynamic</style>. Dive down dealing <style=cIsDamage>250% damage</style>", written);
             Assert.Contains("\"ACHIEVEMENT_CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT_DESCRIPTION\"", written);
+            Assert.Contains("\"CYRAVIO_BANSHEE_KEYWORD_OMEN\"", written);
         }
     }
 }
