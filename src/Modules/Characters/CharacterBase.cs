@@ -76,32 +76,32 @@ namespace BansheeMod.Modules.Characters
         public string bodyNameToken;
         public string subtitleNameToken;
         public Texture characterPortrait;
-        public Color bodyColor = Color.white;
-        public float sortPosition = 100f;
+        public Color bodyColor;
+        public float sortPosition;
         public GameObject crosshair;
         public GameObject podPrefab;
 
-        public float maxHealth = 100f;
+        public float maxHealth;
         public float healthGrowth;
         public float healthRegen;
         public float regenGrowth;
         public float shield;
         public float shieldGrowth;
-        public float moveSpeed = 7f;
+        public float moveSpeed;
         public float moveSpeedGrowth;
-        public float acceleration = 80f;
-        public float jumpPower = 15f;
+        public float acceleration;
+        public float jumpPower;
         public float jumpPowerGrowth;
-        public float damage = 12f;
+        public float damage;
         public float damageGrowth;
-        public float attackSpeed = 1f;
+        public float attackSpeed;
         public float attackSpeedGrowth;
         public float armor;
         public float armorGrowth;
-        public float crit = 1f;
+        public float crit;
         public float critGrowth;
-        public int jumpCount = 1;
-        public bool autoCalculateLevelStats = true;
+        public int jumpCount;
+        public bool autoCalculateLevelStats;
     }
 
     public class CustomRendererInfo
