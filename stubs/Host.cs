@@ -65,7 +65,6 @@ namespace Stubs
             EmotesAPI.CustomEmotesAPI.Reset();
             AncientScepter.ItemBase<AncientScepter.AncientScepterItem>.instance = null;
             R2API.Networking.NetworkingAPI.registered.Clear();
-            EffectManager.spawned.Clear();
             OrbManager.instance.orbs.Clear();
             UnityEngine.Networking.NetworkIdentity.Reset();
             Time.time = Time.fixedTime = 0f;

@@ -141,8 +141,6 @@ namespace RoR2
 
     public static class EffectManager
     {
-        /// <summary>Every effect instance spawned, newest last.</summary>
-        public static readonly List<GameObject> spawned = new List<GameObject>();
         private static readonly EffectManagerHelper.Pool pool = new EffectManagerHelper.Pool();
 
         public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
@@ -155,7 +153,6 @@ namespace RoR2
                 component.effectData = effectData;
                 if (component.applyScale) instance.transform.localScale = Vector3.one * effectData.scale;
             }
-            spawned.Add(instance);
         }
         public static bool ShouldUsePooledEffect(GameObject effectPrefab)
         {

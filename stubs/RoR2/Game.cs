@@ -15,7 +15,6 @@ namespace RoR2.ContentManagement
         private readonly List<T> items = new List<T>();
         public void Add(T[] assets) => items.AddRange(assets);
         public int Length => items.Count;
-        public T this[int index] => items[index];
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
@@ -23,13 +22,12 @@ namespace RoR2.ContentManagement
     public class ContentPack
     {
         public string identifier;
-        public NamedAssetCollection<GameObject> bodyPrefabs = new NamedAssetCollection<GameObject>(), masterPrefabs = new NamedAssetCollection<GameObject>(), projectilePrefabs = new NamedAssetCollection<GameObject>(), networkedObjectPrefabs = new NamedAssetCollection<GameObject>();
+        public NamedAssetCollection<GameObject> bodyPrefabs = new NamedAssetCollection<GameObject>(), masterPrefabs = new NamedAssetCollection<GameObject>(), projectilePrefabs = new NamedAssetCollection<GameObject>();
         public NamedAssetCollection<SurvivorDef> survivorDefs = new NamedAssetCollection<SurvivorDef>();
         public NamedAssetCollection<UnlockableDef> unlockableDefs = new NamedAssetCollection<UnlockableDef>();
         public NamedAssetCollection<SkillDef> skillDefs = new NamedAssetCollection<SkillDef>();
         public NamedAssetCollection<SkillFamily> skillFamilies = new NamedAssetCollection<SkillFamily>();
         public NamedAssetCollection<Type> entityStateTypes = new NamedAssetCollection<Type>();
-        public NamedAssetCollection<BuffDef> buffDefs = new NamedAssetCollection<BuffDef>();
         public NamedAssetCollection<EffectDef> effectDefs = new NamedAssetCollection<EffectDef>();
         public NamedAssetCollection<NetworkSoundEventDef> networkSoundEventDefs = new NamedAssetCollection<NetworkSoundEventDef>();
 
@@ -37,10 +35,10 @@ namespace RoR2.ContentManagement
         {
             to.identifier = from.identifier;
             to.bodyPrefabs.Add(from.bodyPrefabs.ToArray()); to.masterPrefabs.Add(from.masterPrefabs.ToArray());
-            to.projectilePrefabs.Add(from.projectilePrefabs.ToArray()); to.networkedObjectPrefabs.Add(from.networkedObjectPrefabs.ToArray());
+            to.projectilePrefabs.Add(from.projectilePrefabs.ToArray());
             to.survivorDefs.Add(from.survivorDefs.ToArray()); to.unlockableDefs.Add(from.unlockableDefs.ToArray());
             to.skillDefs.Add(from.skillDefs.ToArray()); to.skillFamilies.Add(from.skillFamilies.ToArray());
-            to.entityStateTypes.Add(from.entityStateTypes.ToArray()); to.buffDefs.Add(from.buffDefs.ToArray());
+            to.entityStateTypes.Add(from.entityStateTypes.ToArray());
             to.effectDefs.Add(from.effectDefs.ToArray()); to.networkSoundEventDefs.Add(from.networkSoundEventDefs.ToArray());
         }
     }
