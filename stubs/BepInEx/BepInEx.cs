@@ -129,8 +129,10 @@ namespace BepInEx.Configuration
             if (entry == null)
             {
                 entry = new ConfigEntry<T>(this, defaultValue) { Section = section, Key = key, Description = description };
+                // A value the file can't give as T leaves the default, as the loader does.
                 if (read.TryGetValue((section, key), out string text))
-                    entry.BoxedValue = typeof(T) == typeof(bool) ? bool.Parse(text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                    try { entry.BoxedValue = typeof(T) == typeof(bool) ? bool.Parse(text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
+                    catch (Exception e) when (e is FormatException || e is OverflowException) { }
                 entries.Add(entry);
             }
             Save();

@@ -358,11 +358,18 @@ namespace RoR2.Projectile
         public DamageColorIndex damageColorIndex;
     }
 
-    /// <summary>Flies straight along its rotation.</summary>
+    /// <summary>Flies along its rotation; with a rigidbody that uses gravity, it falls as it flies.</summary>
     public class ProjectileSimple : MonoBehaviour
     {
         public float desiredForwardSpeed = 40f;
-        private void FixedUpdate() => transform.position += transform.forward * desiredForwardSpeed * Time.fixedDeltaTime;
+        private Vector3 velocity;
+        private void Start() => velocity = transform.forward * desiredForwardSpeed;
+        private void FixedUpdate()
+        {
+            Rigidbody body = GetComponent<Rigidbody>();
+            if (body && body.useGravity) velocity += Physics.gravity * Time.fixedDeltaTime;
+            transform.position += velocity * Time.fixedDeltaTime;
+        }
     }
 
     public class ProjectileFuse : MonoBehaviour
@@ -419,6 +426,7 @@ namespace RoR2.Projectile
                 TeamIndex team = GetComponent<ProjectileController>().teamIndex;
                 if (transform.position.y <= 0f || Targets.Enemies(team).Any(h => Vector3.Distance(h.transform.position, transform.position) <= 1f)) impactAge = 0f;
                 else return;
+                if (transform.position.y < 0f) transform.position = new Vector3(transform.position.x, 0f, transform.position.z);
                 if (GetComponent<ProjectileSimple>()) GetComponent<ProjectileSimple>().enabled = false;
             }
             impactAge += Time.fixedDeltaTime;

@@ -176,6 +176,7 @@ namespace UnityEngine
     /// <summary>The world is a flat ground plane at y = 0.</summary>
     public static class Physics
     {
+        public static Vector3 gravity = new Vector3(0f, -30f, 0f);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
         {
             hit = default;

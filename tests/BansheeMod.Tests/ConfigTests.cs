@@ -27,5 +27,15 @@ namespace BansheeMod.Tests
             Assert.Equal(4f, body.levelDamage);
             Assert.Contains("400% damage", RoR2.Language.GetString("CYRAVIO_BANSHEE_PRIMARY_ATKUMBRELLA_DESCRIPTION"));
         }
+
+        [Fact]
+        public void AnUnreadableValueKeepsItsDefaultWhileTheOthersApply()
+        {
+            Game.Start("[Stats - 01]\nChange Base Damage Value = 15\nChange Max Health Value = lots\n");
+            CharacterBody body = BodyCatalog.FindBodyPrefab("BansheeBody").GetComponent<CharacterBody>();
+            Assert.Equal(15f, body.baseDamage);
+            Assert.Equal(110f, body.baseMaxHealth);
+            Assert.Contains("Change Max Health Value = 110", File.ReadAllText(BansheePlugin.instance.Config.ConfigFilePath));
+        }
     }
 }

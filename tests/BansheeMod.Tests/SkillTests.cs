@@ -135,49 +135,55 @@ namespace BansheeMod.Tests
             Assert.Equal(4 * 24f, Game.Missing(enemy), 3);
         }
 
-        [Fact]
-        public void CalGrenadeLeavesABlackHoleThatCollapsesAfterTwoSeconds()
+        /// <summary>Plays on until that many thrown grenades have landed, and gives where their black holes opened.</summary>
+        private static Vector3[] Landed(int count)
         {
-            Game.Start();
-            var (_, enemy, input) = Game.Spawn(4f);
-            Game.Press(input, Game.Special, 1.5f);
-            Assert.Equal(0f, Game.Missing(enemy));
-            Host.Step(1f);
-            Assert.Equal(84f, Game.Missing(enemy), 3);
-            Assert.Equal(DamageSource.Special, enemy.healthComponent.lastDamage.damageType.damageSource);
+            for (int i = 0; i < 500 && Host.Live<ProjectileFuse>().Count() < count; i++) Host.Step(Host.tick);
+            return Host.Live<ProjectileFuse>().Select(f => f.transform.position).ToArray();
         }
 
+        private static CharacterBody Enemy(Vector3 position) => Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", position, TeamIndex.Monster);
+
         [Fact]
-        public void TheBlackHoleBlastsOnlyWithinItsRadius()
+        public void CalGrenadeLandsAndItsBlackHoleCollapsesAfterTwoSecondsWithinItsRadius()
         {
             Game.Start();
-            var (_, near, input) = Game.Spawn(18f);
-            CharacterBody far = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(0f, 0f, -2f), TeamIndex.Monster);
-            input.aimDirection = new Vector3(0f, -0.281f, 1f);
-            Game.Press(input, Game.Special, 3f);
+            var (_, behind, input) = Game.Spawn(-30f);
+            Game.Press(input, Game.Special, Host.tick);
+            Vector3 hole = Assert.Single(Landed(1));
+            Assert.Equal(0f, hole.y);
+            Assert.True(hole.z > 10f);
+            CharacterBody near = Enemy(hole + new Vector3(9f, 0f, 0f)), far = Enemy(hole + new Vector3(0f, 0f, 11f));
+            Host.Step(1.9f);
+            Assert.Equal(0f, Game.Missing(near));
+            Host.Step(0.2f);
             Assert.Equal(84f, Game.Missing(near), 3);
+            Assert.Equal(DamageSource.Special, near.healthComponent.lastDamage.damageType.damageSource);
             Assert.Equal(0f, Game.Missing(far));
+            Assert.Equal(0f, Game.Missing(behind));
         }
 
         [Fact]
         public void WithTheScepterHeldCalamitasThrowsThreeGrenadesWithLongerStrongerWiderHoles()
         {
             Game.Start(null, typeof(AncientScepter.AncientScepterMain));
-            var (player, enemy, input) = Game.Spawn(4f);
-            CharacterBody side = Host.SpawnBody("RoR2/Base/Lemurian/LemurianBody.prefab", new Vector3(-18f, 0f, 4f), TeamIndex.Monster);
+            var (player, _, input) = Game.Spawn(-30f);
             player.inventory.GiveItem(AncientScepter.AncientScepterItem.instance.itemDef);
             Host.Step(Host.tick);
             Assert.Same(BansheeSurvivor.gravityNuke, player.skillLocator.special.skillDef);
 
             Game.Press(input, Game.Special, Host.tick);
-            var grenades = Host.Live<ProjectileController>().ToList();
-            Assert.Equal(3, grenades.Count);
-            Assert.Equal(new[] { -30f, 0f, 30f }, grenades.Select(g => Mathf.RoundToInt(g.transform.rotation.eulerAngles.y)).OrderBy(a => a).Select(a => (float)a));
-            Host.Step(4.5f);
-            Assert.Equal(0f, Game.Missing(enemy));
-            Host.Step(1f);
-            Assert.Equal(168f, Game.Missing(enemy), 3);
-            Assert.Equal(0f, Game.Missing(side));
+            Vector3[] holes = Landed(3);
+            Assert.Equal(3, holes.Length);
+            Assert.All(holes, h => Assert.Equal(0f, h.y));
+            Assert.Equal(new[] { -30, 0, 30 }, holes.Select(h => Mathf.RoundToInt((float)System.Math.Atan2(h.x, h.z) * Mathf.Rad2Deg)).OrderBy(a => a));
+            Vector3 middle = holes.OrderBy(h => h.x * h.x).First();
+            CharacterBody near = Enemy(middle + new Vector3(0f, 0f, 14f)), far = Enemy(middle + new Vector3(0f, 0f, 16f));
+            Host.Step(4.9f);
+            Assert.Equal(0f, Game.Missing(near));
+            Host.Step(0.2f);
+            Assert.Equal(168f, Game.Missing(near), 3);
+            Assert.Equal(0f, Game.Missing(far));
         }
     }
 }
