@@ -32,8 +32,8 @@ Print("spawned");
 foreach (string input in args.Where(a => !a.StartsWith("+")))
 {
     // a skill's name: the loadout screen's choice for its slot; these and the game's events take no time
-    GenericSkill chosen = player.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillFamily.variants.Any(v => v.skillDef.skillName == input));
-    if (chosen) chosen.SetBaseSkill(chosen.skillFamily.variants.First(v => v.skillDef.skillName == input).skillDef);
+    var (chosen, skill) = player.GetComponents<GenericSkill>().SelectMany(s => s.skillFamily.variants.Select(v => (s, v.skillDef))).FirstOrDefault(c => c.skillDef.skillName == input);
+    if (chosen) chosen.SetBaseSkill(skill);
     EmotesAPI.BoneMapper mapper = player.modelLocator.modelTransform.GetComponentInChildren<EmotesAPI.BoneMapper>();
     switch (input)
     {

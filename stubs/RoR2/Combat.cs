@@ -363,11 +363,15 @@ namespace RoR2.Projectile
     {
         public float desiredForwardSpeed = 40f;
         private Vector3 velocity;
-        private void Start() => velocity = transform.forward * desiredForwardSpeed;
+        private bool falls;
+        private void Start()
+        {
+            velocity = transform.forward * desiredForwardSpeed;
+            falls = GetComponent<Rigidbody>() && GetComponent<Rigidbody>().useGravity;
+        }
         private void FixedUpdate()
         {
-            Rigidbody body = GetComponent<Rigidbody>();
-            if (body && body.useGravity) velocity += Physics.gravity * Time.fixedDeltaTime;
+            if (falls) velocity += Physics.gravity * Time.fixedDeltaTime;
             transform.position += velocity * Time.fixedDeltaTime;
         }
     }

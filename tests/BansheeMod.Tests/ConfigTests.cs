@@ -19,21 +19,13 @@ namespace BansheeMod.Tests
         }
 
         [Fact]
-        public void AChangedValueReachesTheBodyAndTheSkillText()
+        public void ChangedValuesReachTheBodyAndTheSkillTextWhileAnUnreadableOneKeepsItsDefault()
         {
-            Game.Start("[Stats - 01]\nChange Base Damage Value = 20\nChange ATK Umbrella Damage Coefficient = 4\n");
+            Game.Start("[Stats - 01]\nChange Base Damage Value = 20\nChange Max Health Value = lots\nChange ATK Umbrella Damage Coefficient = 4\n");
             CharacterBody body = BodyCatalog.FindBodyPrefab("BansheeBody").GetComponent<CharacterBody>();
             Assert.Equal(20f, body.baseDamage);
             Assert.Equal(4f, body.levelDamage);
             Assert.Contains("400% damage", RoR2.Language.GetString("CYRAVIO_BANSHEE_PRIMARY_ATKUMBRELLA_DESCRIPTION"));
-        }
-
-        [Fact]
-        public void AnUnreadableValueKeepsItsDefaultWhileTheOthersApply()
-        {
-            Game.Start("[Stats - 01]\nChange Base Damage Value = 15\nChange Max Health Value = lots\n");
-            CharacterBody body = BodyCatalog.FindBodyPrefab("BansheeBody").GetComponent<CharacterBody>();
-            Assert.Equal(15f, body.baseDamage);
             Assert.Equal(110f, body.baseMaxHealth);
             Assert.Contains("Change Max Health Value = 110", File.ReadAllText(BansheePlugin.instance.Config.ConfigFilePath));
         }
