@@ -642,7 +642,7 @@ namespace BansheeMod.BansheeCharacter
         private void DevilOrb_OnArrival(On.RoR2.Orbs.DevilOrb.orig_OnArrival orig, DevilOrb self)
         {
             orig.Invoke(self);
-            CharacterBody body = self.attacker.GetComponent<CharacterBody>();
+            CharacterBody body = self.attacker ? self.attacker.GetComponent<CharacterBody>() : null;
             if (body && body.bodyIndex == BodyCatalog.FindBodyIndex("BansheeBody"))
             {
                 NetworkIdentity networkIdentity = body.GetComponent<NetworkIdentity>();

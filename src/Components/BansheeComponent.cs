@@ -105,7 +105,7 @@ namespace BansheeMod.BansheeCharacter.Components
 
             //make it glow a bit using a PointLight
             var MageJetsLight = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("Point Light"), thrusterModel, false);
-            MageJetsLight.transform.position = Vector3.zero;
+            MageJetsLight.transform.localPosition = Vector3.zero;
 
             var MageJetsParticlesL = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("JetsL"), thrusterLeft, false);
             // The rotation is set again absolutely on a later line, so only the final Euler value

@@ -144,7 +144,7 @@ namespace BansheeMod.BansheeCharacter.Content
             areaIndicatorMain.startColor = Color.white;
 
             ParticleSystemRenderer areaIndicatorRenderer = divebombEffect.transform.Find("AreaIndicator").GetComponent<ParticleSystemRenderer>();
-            areaIndicatorRenderer.materials[0] = UnityEngine.Object.Instantiate<Material>(Addressables.LoadAssetAsync<Material>("RoR2/Base/Common/VFX/matCryoCanisterSphere.mat").WaitForCompletion());
+            areaIndicatorRenderer.material = UnityEngine.Object.Instantiate<Material>(Addressables.LoadAssetAsync<Material>("RoR2/Base/Common/VFX/matCryoCanisterSphere.mat").WaitForCompletion());
             areaIndicatorRenderer.material.SetColor("_TintColor", bansheeColor);
 
             //inner ring
@@ -152,7 +152,7 @@ namespace BansheeMod.BansheeCharacter.Content
             innerRingMain.startColor = Color.white;
 
             ParticleSystemRenderer innerRingRenderer = divebombEffect.transform.Find("Ring").GetComponent<ParticleSystemRenderer>();
-            innerRingRenderer.materials[0] = UnityEngine.Object.Instantiate<Material>(Addressables.LoadAssetAsync<Material>("RoR2/Base/Nullifier/matNullifierStarTrail.mat").WaitForCompletion());
+            innerRingRenderer.material = UnityEngine.Object.Instantiate<Material>(Addressables.LoadAssetAsync<Material>("RoR2/Base/Nullifier/matNullifierStarTrail.mat").WaitForCompletion());
             innerRingRenderer.material.SetColor("_TintColor", new Color(0.026107516f, 0, 2.0973039f, 1));
             // The tint here is far above 1 in blue, and together with the boost it makes the ring
             // glow brightly.

@@ -22,6 +22,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         private Vector3 dashVector = Vector3.zero;
         private bool outOfBounds = false;
         private bool hasDove = false;
+        private bool hadIgnoreFallDamage = false;
         private float bonusFromDistance = 0f;
 
         public static float duration = 0.6f;
@@ -51,8 +52,8 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
             if ((bool)Divebomb.areaIndicatorPrefab)
             {
-                // The marker is either pooled or instantiated, and cleanup in FixedUpdate has to
-                // match whichever path was taken here.
+                // The marker is either pooled or instantiated, and cleanup in FixedUpdate and OnExit
+                // has to match whichever path was taken here.
                 if (!EffectManager.ShouldUsePooledEffect(Divebomb.areaIndicatorPrefab))
                 {
                     this.areaIndicatorInstance = UnityEngine.Object.Instantiate<GameObject>(Divebomb.areaIndicatorPrefab);
@@ -74,7 +75,8 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
             characterBody.hideCrosshair = true;
             // Fall damage is suppressed for the whole dive and removed again in OnExit, so that
-            // add and remove must stay paired.
+            // add and remove must stay paired. A body that already had it keeps it.
+            this.hadIgnoreFallDamage = (characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
             characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
             // The slam is triggered only by this authority-side ground-hit event. The handler is
             // unsubscribed in OnExit so a later landing does not fire a blast.
@@ -270,6 +272,16 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
             GetComponent<BansheeComponent>().DisableThrusters();
 
+            // A dive that ends within its wind-up still holds the marker.
+            if (this._emh_areaIndicatorInstance != null && this._emh_areaIndicatorInstance.OwningPool != null)
+            {
+                this._emh_areaIndicatorInstance.OwningPool.ReturnObject(this._emh_areaIndicatorInstance);
+            }
+            else if ((bool)this.areaIndicatorInstance)
+            {
+                EntityState.Destroy((UnityEngine.Object)this.areaIndicatorInstance.gameObject);
+            }
+
             this.PlayAnimation("Fullbody, Override", "DiveBombImpact");
             characterBody.hideCrosshair = false;
 
@@ -277,7 +289,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             // authority changes stock.
             if (isAuthority) characterBody.skillLocator.secondary.RemoveAllStocks();
             characterMotor.onHitGroundAuthority -= GroundSlam;
-            characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
+            if (!this.hadIgnoreFallDamage) characterBody.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
 
             if (cameraTargetParams)
             {

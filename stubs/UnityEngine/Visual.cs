@@ -87,7 +87,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material[] sharedMaterials = new Material[0];
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
+        public Material[] materials { get => (Material[])sharedMaterials.Clone(); set => sharedMaterials = value; }
         public Material sharedMaterial
         {
             get => sharedMaterials.FirstOrDefault();

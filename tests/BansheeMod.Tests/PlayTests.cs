@@ -71,6 +71,11 @@ namespace BansheeMod.Tests
             Assert.True(player.characterMotor.isGrounded);
             Assert.IsType<Idle>(Machine(player, "Umbrella").state);
             Assert.False(thrusters.GetThrustersEnabled());
+
+            CharacterBody other = Host.SpawnBody("BansheeBody", new Vector3(5f, 0f, 0f), TeamIndex.Player);
+            Host.Step(Host.tick);
+            Transform thrusterModel = other.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("ThrusterModel");
+            Assert.Equal(thrusterModel.position, thrusterModel.GetComponentInChildren<Light>(true).transform.position);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using BansheeMod.BansheeCharacter.Components;
 using BansheeMod.BansheeCharacter.SkillStates;
 using R2API.Networking;
 using RoR2;
+using RoR2.Orbs;
 using RoR2.Projectile;
 using Stubs;
 using UnityEngine;
@@ -27,6 +28,10 @@ namespace BansheeMod.Tests
             Game.Press(input, Game.Primary, 1f);
             Assert.Equal(24f, Game.Missing(enemy), 3);
             Assert.Equal(1, player.skillLocator.secondary.stock);
+
+            OrbManager.instance.AddOrb(new DevilOrb { origin = player.transform.position, target = enemy.GetComponentInChildren<HurtBox>(), damageValue = 10f });
+            Host.Step(1f);
+            Assert.Equal(34f, Game.Missing(enemy), 3);
         }
 
         [Fact]
@@ -80,6 +85,8 @@ namespace BansheeMod.Tests
             Assert.Equal(DamageSource.Secondary, near.healthComponent.lastDamage.damageType.damageSource);
             Assert.Equal(0, player.skillLocator.secondary.stock);
             Assert.IsType<MainState>(BodyState(player));
+            Assert.Equal("matCryoCanisterSphere", Divebomb.diveBombEffect.transform.Find("AreaIndicator").GetComponent<ParticleSystemRenderer>().sharedMaterial.name);
+            Assert.Equal("matNullifierStarTrail", Divebomb.diveBombEffect.transform.Find("Ring").GetComponent<ParticleSystemRenderer>().sharedMaterial.name);
 
             player.skillLocator.secondary.stock = 1;
             Game.Press(input, Game.Jump, 0.2f);
@@ -89,6 +96,9 @@ namespace BansheeMod.Tests
             Game.Press(input, Game.Jump, 0.2f);
             Game.Press(input, Game.Secondary, 0.1f);
             Assert.IsType<Divebomb>(BodyState(player));
+            EntityStateMachine.FindByCustomName(player.gameObject, "Body").SetNextState(new EntityStates.Idle());
+            Host.Step(Host.tick);
+            Assert.DoesNotContain(Host.SceneObjects(), o => o.name.StartsWith("HuntressArrowRainIndicator"));
         }
 
         [Fact]
