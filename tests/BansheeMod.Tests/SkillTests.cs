@@ -96,7 +96,7 @@ namespace BansheeMod.Tests
             Game.Press(input, Game.Jump, 0.2f);
             Game.Press(input, Game.Secondary, 0.1f);
             Assert.IsType<Divebomb>(BodyState(player));
-            EntityStateMachine.FindByCustomName(player.gameObject, "Body").SetNextState(new EntityStates.Idle());
+            BodyState(player).outer.SetNextState(new EntityStates.Idle());
             Host.Step(Host.tick);
             Assert.DoesNotContain(Host.SceneObjects(), o => o.name.StartsWith("HuntressArrowRainIndicator"));
         }
