@@ -86,8 +86,7 @@ namespace BansheeMod.BansheeCharacter.Components
                 this.search.maxAngleFilter = this.maxTrackingAngle;
                 this.search.RefreshCandidates();
                 this.search.FilterOutGameObject(base.gameObject);
-                this.trackingTarget = (from v in this.search.GetResults()
-                                       select v).FirstOrDefault<HurtBox>();
+                this.trackingTarget = this.search.GetResults().FirstOrDefault();
             }
         }
     }

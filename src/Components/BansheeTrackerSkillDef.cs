@@ -18,7 +18,7 @@ namespace BansheeMod.BansheeCharacter.Components {
         /// </summary>
         private static bool HasTarget([NotNull] GenericSkill skillSlot) {
             BansheeTracker tracker = ((InstanceData)skillSlot.skillInstanceData).tracker;
-            return (bool)((tracker != null) ? tracker.GetTrackingTarget() : null);
+            return tracker != null && tracker.GetTrackingTarget();
         }
 
         /// <summary>

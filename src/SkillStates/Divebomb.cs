@@ -50,7 +50,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             // 8. Distance to ground is added per frame in UpdateAreaIndicator.
             this.radius = 5f + skillLocator.secondary.stock;
 
-            if ((bool)Divebomb.areaIndicatorPrefab)
+            if (Divebomb.areaIndicatorPrefab)
             {
                 // The marker is either pooled or instantiated, and cleanup in FixedUpdate and OnExit
                 // has to match whichever path was taken here.
@@ -64,7 +64,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     this.areaIndicatorInstance = this._emh_areaIndicatorInstance.gameObject;
                 }
 
-                if ((UnityEngine.Object)this.areaIndicatorInstance != (UnityEngine.Object)null)
+                if (this.areaIndicatorInstance != null)
                 {
                     this._cachedAreaIndicatorScale.x = this.radius;
                     this._cachedAreaIndicatorScale.y = this.radius;
@@ -112,7 +112,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         /// </summary>
         private void UpdateAreaIndicator()
         {
-            if ((bool)this.areaIndicatorInstance)
+            if (this.areaIndicatorInstance)
             {
                 float maxDistance = 1000f;
                 RaycastHit hit;
@@ -154,7 +154,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             {               
                 // hasDove makes the marker teardown run once. The pooled instance goes back to its
                 // pool, and everything else is destroyed.
-                if ((bool)this.areaIndicatorInstance && !this.hasDove)
+                if (this.areaIndicatorInstance && !this.hasDove)
                 {
                     Animator animator = base.GetAimAnimator().animatorComponent;
                     base.GetAimAnimator().enableAimWeight = true;
@@ -166,7 +166,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     }
                     else
                     {
-                        EntityState.Destroy((UnityEngine.Object)this.areaIndicatorInstance.gameObject);
+                        EntityState.Destroy(this.areaIndicatorInstance);
                     }                               
 
                     this.areaIndicatorInstance = null;
@@ -241,7 +241,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     {
                         effectToSpawn = diveBombEffectLarge;
                     }
-                    else if (skillLocator.secondary.stock >= (float)skillLocator.secondary.maxStock / 2f)
+                    else if (skillLocator.secondary.stock >= skillLocator.secondary.maxStock / 2f)
                     {
                         effectToSpawn = diveBombEffectMed;
                     }
@@ -277,9 +277,9 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             {
                 this._emh_areaIndicatorInstance.OwningPool.ReturnObject(this._emh_areaIndicatorInstance);
             }
-            else if ((bool)this.areaIndicatorInstance)
+            else if (this.areaIndicatorInstance)
             {
-                EntityState.Destroy((UnityEngine.Object)this.areaIndicatorInstance.gameObject);
+                EntityState.Destroy(this.areaIndicatorInstance);
             }
 
             this.PlayAnimation("Fullbody, Override", "DiveBombImpact");

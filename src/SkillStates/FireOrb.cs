@@ -16,7 +16,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
     {
         public static float baseDuration = 0.9f;
 
-        protected new float duration;
+        protected float duration;
 
         private HurtBox initialOrbTarget;
 
@@ -73,7 +73,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
                 // Assigns the target and tests it in one step. With no target, no orb is created,
                 // but hasFired is still set.
-                if ((bool)(bansheeOrb.target = initialOrbTarget))
+                if (bansheeOrb.target = initialOrbTarget)
                 {
                     bansheeOrb.isCrit = Util.CheckRoll(base.characterBody.crit, base.characterBody.master);
                     OrbManager.instance.AddOrb(bansheeOrb);

@@ -144,11 +144,11 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
             // The jump routine follows the base main state's logic, so changes here need to stay
             // consistent with ApplyJumpVelocity.
-            if ((bool)base.characterBody && (bool)base.characterBody.inventory && this.hasCharacterMotor && !base.healthComponent.isInFrozenState)
+            if (base.characterBody && base.characterBody.inventory && this.hasCharacterMotor && !base.healthComponent.isInFrozenState)
             {
                 bool wasGrounded = false;
                 bool isSprintJump = false;
-                if (this.jumpInputReceived && (bool)base.characterBody && this.characterMotor.jumpCount < this.characterBody.maxJumpCount)
+                if (this.jumpInputReceived && base.characterBody && this.characterMotor.jumpCount < this.characterBody.maxJumpCount)
                 {
                     int jumpBoostItemCount = this.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.JumpBoost);
                     float num = 1f;
@@ -170,7 +170,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                             // The sprint-jump boost scales horizontal speed. Example: 1 item, num3
                             // = 10 and move speed 7 give num4 = 1 and num5 = 0.7, so num = 1.7 /
                             // 0.7 ≈ 2.43.
-                            float num4 = Mathf.Sqrt(10f * (float)jumpBoostItemCount / num3);
+                            float num4 = Mathf.Sqrt(10f * jumpBoostItemCount / num3);
                             float num5 = this.characterBody.moveSpeed / num3;
                             num = (num4 + num5) / num5;
                         }

@@ -35,7 +35,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
         protected override void PlayAnimation(float duration)
         {
-            if ((bool)base.GetModelAnimator())
+            if (base.GetModelAnimator())
             {
                 base.PlayAnimation("LeftArm, Override", "Throw", "Throw.playbackRate", duration, 0);
             }

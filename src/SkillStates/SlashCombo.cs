@@ -66,7 +66,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             this.earlyExitPercentTime = this.swingIndex == 2 ? 1f : 0.7f;
             // The dash swing keeps its full recovery; only the first two swings may cut airborne
             // recovery short.
-            this.shortenAirborneRecovery = this.swingIndex != 2 ? true : false;
+            this.shortenAirborneRecovery = this.swingIndex != 2;
             this.hitStopDuration = 0.05f;
             // Recoil shrinks as attack speed grows, for example 2 / 1.0 = 2 and 2 / 2.0 = 1.
             this.attackRecoil = (2f / this.attackSpeedStat);

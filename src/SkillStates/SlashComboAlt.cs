@@ -53,7 +53,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             this.attackStartPercentTime = 0.2f;
             this.attackEndPercentTime = this.swingIndex == 2 ? 0.8f : 0.5f;
             this.earlyExitPercentTime = this.swingIndex == 2 ? 1f : 0.7f;
-            this.shortenAirborneRecovery = this.swingIndex != 2 ? true : false;
+            this.shortenAirborneRecovery = this.swingIndex != 2;
             this.hitStopDuration = 0.05f;
             // Recoil is inversely proportional to attack speed: 2 at speed 1 and 1 at speed 2.
             this.attackRecoil = (2f / this.attackSpeedStat);

@@ -38,13 +38,13 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             characterBody.SetAimTimer(duration);
             Util.PlaySound(beginSoundString, gameObject);
             modelTransform = GetModelTransform();
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
                 characterModel = modelTransform.GetComponent<CharacterModel>();
                 hurtboxGroup = modelTransform.GetComponent<HurtBoxGroup>();
                 animator = modelTransform.GetComponent<Animator>();
             }
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 request = cameraTargetParams.RequestAimType(CameraTargetParams.AimType.Aura);
             }
@@ -107,7 +107,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         /// </summary>
         protected void CreateBlinkEffect(Vector3 origin, bool first)
         {
-            if ((bool)blinkPrefab)
+            if (blinkPrefab)
             {
                 EffectData effectData = new EffectData();
                 effectData.rotation = Util.QuaternionSafeLookRotation(thrustVector);
@@ -155,7 +155,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 };
                 // With no enemy inside the tracking distance, no orb or animation is produced, yet
                 // hasFired is still set, so there is no retry.
-                if ((bool)(orb.target = orb.PickNextTarget(orb.origin, BansheeConfig.wispTrackingDistance.Value)))
+                if (orb.target = orb.PickNextTarget(orb.origin, BansheeConfig.wispTrackingDistance.Value))
                 {
                     orb.isCrit = Util.CheckRoll(characterBody.crit, characterBody.master);
                     PlayAnimation("Umbrella, Additive", "FireWisp", "Umbrella.playbackRate", duration / 2);
@@ -189,7 +189,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             if (!outer.destroying)
             {
                 CreateBlinkEffect(base.characterBody.corePosition, false);
-                if ((bool)cameraTargetParams)
+                if (cameraTargetParams)
                 {
                     request.Dispose();
                 }
