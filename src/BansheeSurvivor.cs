@@ -468,7 +468,7 @@ namespace BansheeMod.BansheeCharacter
         /// </summary>
         private void InitializeScepter()
         {
-            SkillDef specialNuke = Skills.CreateSkillDef(new SkillDefInfo
+            gravityNuke = Skills.CreateSkillDef(new SkillDefInfo
             {
                 skillName = "Calamitas",
                 skillNameToken = BANSHEE_PREFIX + "SPECIAL_SCEP_CALAMITAS_NAME",
@@ -494,8 +494,6 @@ namespace BansheeMod.BansheeCharacter
                 forceSprintDuringState = false,
                 autoHandleLuminousShot = true,
             });
-
-            gravityNuke = specialNuke;
             AncientScepter.ItemBase<AncientScepter.AncientScepterItem>.instance.RegisterScepterSkill(gravityNuke, bodyName, SkillSlot.Special, 0);
         }
 
@@ -540,8 +538,7 @@ namespace BansheeMod.BansheeCharacter
         {
             On.RoR2.Orbs.DevilOrb.OnArrival += DevilOrb_OnArrival;
             On.RoR2.MapZone.TeleportBody += MapZone_TeleportBody;
-            // The doubled semicolon is an empty statement and has no effect.
-            On.RoR2.TeleportHelper.TeleportBody_CharacterBody_Vector3 += TeleportHelper_TeleportBody_CharacterBody_Vector3; ;
+            On.RoR2.TeleportHelper.TeleportBody_CharacterBody_Vector3 += TeleportHelper_TeleportBody_CharacterBody_Vector3;
             On.RoR2.SurvivorCatalog.Init += SurvivorCatalog_Init;
         }
 

@@ -105,14 +105,14 @@ namespace BansheeMod.BansheeCharacter.Components
 
             //make it glow a bit using a PointLight
             var MageJetsLight = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("Point Light"), thrusterModel, false);
-            MageJetsLight.transform.localPosition = Vector3.zero;
+            MageJetsLight.localPosition = Vector3.zero;
 
             var MageJetsParticlesL = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("JetsL"), thrusterLeft, false);
             // The rotation is set again absolutely on a later line, so only the final Euler value
             // of (270, 0, 0) and the scale below decide how the jet is oriented.
-            MageJetsParticlesL.transform.rotation = Quaternion.identity;
+            MageJetsParticlesL.rotation = Quaternion.identity;
             MageJetsParticlesL.Rotate(new Vector3(-90, 0, 0));
-            MageJetsParticlesL.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+            MageJetsParticlesL.localPosition = new Vector3(0f, 0.3f, 0f);
             MageJetsParticlesL.rotation = Quaternion.Euler(270f, 0f, 0f);
             // baseScale is changed as well as localScale because ObjectScaleCurve would otherwise
             // scale back to the prefab's size.
@@ -120,25 +120,25 @@ namespace BansheeMod.BansheeCharacter.Components
             MageJetsParticlesL.localScale = new Vector3(.03f, 0.03f, 0.3f);
 
             var MageJetsParticlesR = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("JetsR"), thrusterRight, false);
-            MageJetsParticlesR.transform.rotation = Quaternion.identity;
+            MageJetsParticlesR.rotation = Quaternion.identity;
             MageJetsParticlesR.Rotate(new Vector3(-90, 0, 0));
-            MageJetsParticlesR.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+            MageJetsParticlesR.localPosition = new Vector3(0f, 0.3f, 0f);
             MageJetsParticlesR.rotation = Quaternion.Euler(270f, 0f, 0f);
             MageJetsParticlesR.GetComponent<ObjectScaleCurve>().baseScale = new Vector3(.03f, 0.03f, 0.3f);
             MageJetsParticlesR.localScale = new Vector3(.03f, 0.03f, 0.3f);
 
             var MageJetsParticlesBackL = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("JetsBackL"), thrusterBackLeft, false);
-            MageJetsParticlesBackL.transform.rotation = Quaternion.identity;
+            MageJetsParticlesBackL.rotation = Quaternion.identity;
             MageJetsParticlesBackL.Rotate(new Vector3(-90, 0, 0));
-            MageJetsParticlesBackL.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+            MageJetsParticlesBackL.localPosition = new Vector3(0f, 0.3f, 0f);
             MageJetsParticlesBackL.rotation = Quaternion.Euler(270f, 0f, 0f);
             MageJetsParticlesBackL.GetComponent<ObjectScaleCurve>().baseScale = new Vector3(.03f, 0.03f, 0.3f);
             MageJetsParticlesBackL.localScale = new Vector3(.03f, 0.03f, 0.3f);
 
             var MageJetsParticlesBackR = GameObject.Instantiate(BansheeAssets.jetEffect.transform.Find("JetsBackR"), thrusterBackRight, false);
-            MageJetsParticlesBackR.transform.rotation = Quaternion.identity;
+            MageJetsParticlesBackR.rotation = Quaternion.identity;
             MageJetsParticlesBackR.Rotate(new Vector3(-90, 0, 0));
-            MageJetsParticlesBackR.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+            MageJetsParticlesBackR.localPosition = new Vector3(0f, 0.3f, 0f);
             MageJetsParticlesBackR.rotation = Quaternion.Euler(270f, 0f, 0f);
             MageJetsParticlesBackR.GetComponent<ObjectScaleCurve>().baseScale = new Vector3(.03f, 0.03f, 0.3f);
             MageJetsParticlesBackR.localScale = new Vector3(.03f, 0.03f, 0.3f);

@@ -199,7 +199,6 @@ namespace BansheeMod.BansheeCharacter.Content
             thrusterEffect.transform.GetChild(0).GetChild(4).gameObject.GetComponent<ParticleSystemRenderer>().material = UnityEngine.Object.Instantiate<Material>(thrusterEffect.transform.GetChild(0).GetChild(4).gameObject.GetComponent<ParticleSystemRenderer>().material);
             thrusterEffect.transform.GetChild(0).GetChild(4).gameObject.GetComponent<ParticleSystemRenderer>().material.SetTexture("_RemapTex", bansheeThrusterRamp);
             // trail
-            thrusterEffect.transform.GetChild(0).GetChild(5).gameObject.GetComponent<ParticleSystemRenderer>().material = thrusterEffect.transform.GetChild(0).GetChild(5).gameObject.GetComponent<ParticleSystemRenderer>().material;
             thrusterEffect.transform.GetChild(0).GetChild(5).gameObject.GetComponent<ParticleSystemRenderer>().material.SetTexture("_RemapTex", bansheeThrusterRamp);
 
             Modules.Content.CreateAndAddEffectDef(thrusterEffect);
@@ -497,7 +496,7 @@ namespace BansheeMod.BansheeCharacter.Content
                 true
             );
             // The fuse sets how long, in seconds, the black hole lasts before its final explosion.
-            gravityBombMain.gameObject.GetComponent<ProjectileFuse>().fuse = 2;
+            gravityBombMain.GetComponent<ProjectileFuse>().fuse = 2;
 
             // The blast radius is read from config once, while the assets are built. A change made
             // later needs a rebuild to take effect.
@@ -581,7 +580,7 @@ namespace BansheeMod.BansheeCharacter.Content
                 true
             );
             // The scepter black hole stays open for 5 seconds instead of 2.
-            gravityBombMainScepter.gameObject.GetComponent<ProjectileFuse>().fuse = 5;
+            gravityBombMainScepter.GetComponent<ProjectileFuse>().fuse = 5;
 
             // The scepter black hole gets 1.5 times the configured radius. For example, a radius
             // of 10 becomes 10 + 10 / 2 = 15. If the setting is an integer type, the division

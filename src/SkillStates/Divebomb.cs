@@ -203,7 +203,6 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         {
             if (base.isAuthority)
             {
-                float radius = this.radius;
                 // Damage coefficient grows with fall distance and is multiplied by the charge
                 // count, so zero stock gives zero damage. Example: coefficient 2, bonus 3 and 3
                 // charges give (2 + 0.6) * 3 = 7.8.
@@ -215,7 +214,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
                 BlastAttack blastAttack = new BlastAttack
                 {
-                    radius = radius,
+                    radius = this.radius,
                     procCoefficient = Mathf.Max(0.6f, (0.2f * skillLocator.secondary.stock)),
                     position = hitGroundInfo.position,
                     attacker = gameObject,
@@ -252,7 +251,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     shakeEmitter.wave.amplitude = skillLocator.secondary.stock;
                     EffectData effectData = new EffectData
                     {
-                        scale = 1f * skillLocator.secondary.stock,
+                        scale = skillLocator.secondary.stock,
                         origin = hitGroundInfo.position,
                         rotation = UnityEngine.Quaternion.identity
                     };

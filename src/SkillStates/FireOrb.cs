@@ -96,8 +96,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 {
                     // Whatever time is left on the state is handed to the tracker as its internal
                     // cooldown.
-                    float cooldown = duration - fixedAge;
-                    tracker.SetInternalCooldown(cooldown);
+                    tracker.SetInternalCooldown(duration - fixedAge);
                 }
             }
         }

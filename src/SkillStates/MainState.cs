@@ -26,13 +26,10 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         private float oldJumpHeldTime;
         private float jumpButtonHeldTime;
 
-        Animator animator;
-
         public LocalUser localUser;
         public override void OnEnter()
         {
             base.OnEnter();
-            animator = base.modelAnimator;
 
             FindLocalUser();
 

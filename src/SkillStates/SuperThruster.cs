@@ -42,8 +42,6 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             }
             this.characterMotor.disableAirControlUntilCollision = false;
 
-            Transform modelTransform = this.GetModelTransform();
-            Animator animator = modelTransform.GetComponent<Animator>();
             base.characterMotor.velocity = Vector3.zero;
 
             if (NetworkServer.active)
@@ -149,7 +147,6 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     base.characterDirection.forward = this.thrustVector;
                     base.characterBody.isSprinting = true;
 
-                    Vector3 aimPoint = base.characterBody.corePosition;
                     this.Fire();
                 }
             }

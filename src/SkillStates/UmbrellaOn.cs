@@ -17,7 +17,6 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         /// Read once when the class initializes; later config changes are not picked up.
         /// </summary>
         public static float hoverAcceleration = BansheeConfig.hoverAcceleration.Value;
-        protected static Vector3 _tempVec3 = Vector3.one;
         
         private bool hasPlayedAfterYVelocitySettled = false;
 
