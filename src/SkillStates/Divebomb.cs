@@ -17,7 +17,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
     public class Divebomb : EntityStates.BaseSkillState
     {
         protected CameraTargetParams.AimRequest request;
-        private EffectManagerHelper _emh_areaIndicatorInstance;
+        private EffectManagerHelper pooledAreaIndicator;
         private Vector3 _cachedAreaIndicatorScale = Vector3.one;
         private Vector3 dashVector = Vector3.zero;
         private bool outOfBounds = false;
@@ -40,7 +40,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         {
             base.Reset();
             this.areaIndicatorInstance = null;
-            this._emh_areaIndicatorInstance = null;
+            this.pooledAreaIndicator = null;
         }
         public override void OnEnter()
         {
@@ -60,8 +60,8 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 }
                 else
                 {
-                    this._emh_areaIndicatorInstance = EffectManager.GetAndActivatePooledEffect(Divebomb.areaIndicatorPrefab, Vector3.zero, Quaternion.identity);
-                    this.areaIndicatorInstance = this._emh_areaIndicatorInstance.gameObject;
+                    this.pooledAreaIndicator = EffectManager.GetAndActivatePooledEffect(Divebomb.areaIndicatorPrefab, Vector3.zero, Quaternion.identity);
+                    this.areaIndicatorInstance = this.pooledAreaIndicator.gameObject;
                 }
 
                 if (this.areaIndicatorInstance != null)
@@ -160,9 +160,9 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     base.GetAimAnimator().enableAimWeight = true;
                     animator.SetFloat("aimWeight", 0);
 
-                    if (this._emh_areaIndicatorInstance != null && this._emh_areaIndicatorInstance.OwningPool != null)
+                    if (this.pooledAreaIndicator != null && this.pooledAreaIndicator.OwningPool != null)
                     {
-                        this._emh_areaIndicatorInstance.OwningPool.ReturnObject(this._emh_areaIndicatorInstance);
+                        this.pooledAreaIndicator.OwningPool.ReturnObject(this.pooledAreaIndicator);
                     }
                     else
                     {
@@ -170,7 +170,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     }                               
 
                     this.areaIndicatorInstance = null;
-                    this._emh_areaIndicatorInstance = null;
+                    this.pooledAreaIndicator = null;
                     this.hasDove = true;
                 }
 
@@ -206,7 +206,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 // Damage coefficient grows with fall distance and is multiplied by the charge
                 // count, so zero stock gives zero damage. Example: coefficient 2, bonus 3 and 3
                 // charges give (2 + 0.6) * 3 = 7.8.
-                float selfDamageFraction = (BansheeConfig.diveBombDamageCoefficient.Value + bonusFromDistance / 5) * skillLocator.secondary.stock;
+                float damageCoefficient = (BansheeConfig.diveBombDamageCoefficient.Value + bonusFromDistance / 5) * skillLocator.secondary.stock;
 
                 bool crit = RollCrit();
                 DamageTypeCombo damageType = DamageType.Stun1s;
@@ -220,7 +220,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     attacker = gameObject,
                     teamIndex = teamComponent.teamIndex,
                     crit = crit,
-                    baseDamage = characterBody.damage * selfDamageFraction,
+                    baseDamage = characterBody.damage * damageCoefficient,
                     damageColorIndex = DamageColorIndex.Default,
                     falloffModel = BlastAttack.FalloffModel.None,
                     attackerFiltering = AttackerFiltering.NeverHitSelf,
@@ -272,9 +272,9 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             GetComponent<BansheeComponent>().DisableThrusters();
 
             // A dive that ends within its wind-up still holds the marker.
-            if (this._emh_areaIndicatorInstance != null && this._emh_areaIndicatorInstance.OwningPool != null)
+            if (this.pooledAreaIndicator != null && this.pooledAreaIndicator.OwningPool != null)
             {
-                this._emh_areaIndicatorInstance.OwningPool.ReturnObject(this._emh_areaIndicatorInstance);
+                this.pooledAreaIndicator.OwningPool.ReturnObject(this.pooledAreaIndicator);
             }
             else if (this.areaIndicatorInstance)
             {

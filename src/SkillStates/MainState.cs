@@ -143,37 +143,37 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             // consistent with ApplyJumpVelocity.
             if (base.characterBody && base.characterBody.inventory && this.hasCharacterMotor && !base.healthComponent.isInFrozenState)
             {
-                bool wasGrounded = false;
+                bool isExtraJump = false;
                 bool isSprintJump = false;
                 if (this.jumpInputReceived && base.characterBody && this.characterMotor.jumpCount < this.characterBody.maxJumpCount)
                 {
                     int jumpBoostItemCount = this.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.JumpBoost);
-                    float num = 1f;
-                    float num2 = 1f;
+                    float horizontalBonus = 1f;
+                    float verticalBonus = 1f;
                     // Jumps beyond the base count get 1.5x horizontal and vertical boost and the
                     // feather effect.
                     if (this.characterMotor.jumpCount >= this.characterBody.baseJumpCount)
                     {
-                        wasGrounded = true;
-                        num = 1.5f;
-                        num2 = 1.5f;
+                        isExtraJump = true;
+                        horizontalBonus = 1.5f;
+                        verticalBonus = 1.5f;
                     }
                     else if (jumpBoostItemCount > 0 && this.characterBody.isSprinting)
                     {
-                        float num3 = this.characterBody.acceleration * this.characterMotor.airControl;
-                        if (this.characterBody.moveSpeed > 0f && num3 > 0f)
+                        float airAcceleration = this.characterBody.acceleration * this.characterMotor.airControl;
+                        if (this.characterBody.moveSpeed > 0f && airAcceleration > 0f)
                         {
                             isSprintJump = true;
-                            // The sprint-jump boost scales horizontal speed. Example: 1 item, num3
-                            // = 10 and move speed 7 give num4 = 1 and num5 = 0.7, so num = 1.7 /
-                            // 0.7 ≈ 2.43.
-                            float num4 = Mathf.Sqrt(10f * jumpBoostItemCount / num3);
-                            float num5 = this.characterBody.moveSpeed / num3;
-                            num = (num4 + num5) / num5;
+                            // The sprint-jump boost scales horizontal speed. Example: 1 item,
+                            // airAcceleration = 10 and move speed 7 give scaledBoostSpeed = 1 and
+                            // scaledMoveSpeed = 0.7, so horizontalBonus = 1.7 / 0.7 ≈ 2.43.
+                            float scaledBoostSpeed = Mathf.Sqrt(10f * jumpBoostItemCount / airAcceleration);
+                            float scaledMoveSpeed = this.characterBody.moveSpeed / airAcceleration;
+                            horizontalBonus = (scaledBoostSpeed + scaledMoveSpeed) / scaledMoveSpeed;
                         }
                     }
 
-                    GenericCharacterMain.ApplyJumpVelocity(this.characterMotor, this.characterBody, num, num2);
+                    GenericCharacterMain.ApplyJumpVelocity(this.characterMotor, this.characterBody, horizontalBonus, verticalBonus);
                     if (this.hasModelAnimator)
                     {
                         int layerIndex = base.modelAnimator.GetLayerIndex("Body");
@@ -183,7 +183,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                         }
                     }
 
-                    if (wasGrounded)
+                    if (isExtraJump)
                     {
                         EffectManager.SpawnEffect(LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/FeatherEffect"), new EffectData
                         {

@@ -48,21 +48,21 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 Ray aimRay = base.GetAimRay();
                 aimRay = ModifyProjectileAimRay(aimRay);
 
-                Ray aimRay2 = aimRay;
-                Ray aimRay3 = aimRay;
+                Ray rightAimRay = aimRay;
+                Ray leftAimRay = aimRay;
 
                 // The side throws are rotated from the already-spread aim, so all three share the
                 // same pitch.
                 aimRay.direction = Util.ApplySpread(aimRay.direction, minSpread, maxSpread, 1f, 1f, 0f, this.projectilePitchBonus);
                 // Rotation is about the body's up axis, so the fan spreads horizontally relative
                 // to the character.
-                aimRay2.direction = Quaternion.AngleAxis(30, characterBody.transform.up) * aimRay.direction; 
-                aimRay3.direction = Quaternion.AngleAxis(-30, characterBody.transform.up) * aimRay.direction;
+                rightAimRay.direction = Quaternion.AngleAxis(30, characterBody.transform.up) * aimRay.direction; 
+                leftAimRay.direction = Quaternion.AngleAxis(-30, characterBody.transform.up) * aimRay.direction;
                 
                 // Each bomb rolls crit separately, so one throw can mix critical and normal hits.
                 ProjectileManager.instance.FireProjectile(projectilePrefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master));
-                ProjectileManager.instance.FireProjectile(projectilePrefab, aimRay2.origin, Util.QuaternionSafeLookRotation(aimRay2.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master));
-                ProjectileManager.instance.FireProjectile(projectilePrefab, aimRay3.origin, Util.QuaternionSafeLookRotation(aimRay3.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master));
+                ProjectileManager.instance.FireProjectile(projectilePrefab, rightAimRay.origin, Util.QuaternionSafeLookRotation(rightAimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master));
+                ProjectileManager.instance.FireProjectile(projectilePrefab, leftAimRay.origin, Util.QuaternionSafeLookRotation(leftAimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master));
             }
         }
 

@@ -135,13 +135,13 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                         // Normalised progress from attack start to state end. With duration 1.1
                         // and start 0.2, it is 0 at 0.22 s and 1 at 1.1 s; it is negative before
                         // the hit lands, although this block only runs after hasFired.
-                        float num = (base.fixedAge - this.duration * this.attackStartPercentTime) / (this.duration - this.duration * this.attackStartPercentTime);
+                        float attackProgress = (base.fixedAge - this.duration * this.attackStartPercentTime) / (this.duration - this.duration * this.attackStartPercentTime);
                         aimAnimator.enableAimWeight = true;
-                        this.aimAnimator.animatorComponent.SetFloat("aimWeight", this.aimVelocityCurve.Evaluate(num));
+                        this.aimAnimator.animatorComponent.SetFloat("aimWeight", this.aimVelocityCurve.Evaluate(attackProgress));
                         // Forward speed falls linearly from 7 times move speed to zero over the
                         // dash, while vertical speed comes from the curve and replaces gravity.
-                        Vector3 velocity = base.characterDirection.forward * this.moveSpeedStat * Mathf.Lerp(SlashCombo.speedCoefficient, 0f, num);
-                        velocity.y = this.yVelocityCurve.Evaluate(num);
+                        Vector3 velocity = base.characterDirection.forward * this.moveSpeedStat * Mathf.Lerp(SlashCombo.speedCoefficient, 0f, attackProgress);
+                        velocity.y = this.yVelocityCurve.Evaluate(attackProgress);
                         base.characterMotor.velocity = velocity;
                     }
                 }

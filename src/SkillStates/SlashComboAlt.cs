@@ -119,9 +119,9 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                 {
                     if (base.characterMotor && base.characterDirection)
                     {
-                        float num = (base.fixedAge - this.duration * this.attackStartPercentTime) / (this.duration - this.duration * this.attackStartPercentTime);
+                        float attackProgress = (base.fixedAge - this.duration * this.attackStartPercentTime) / (this.duration - this.duration * this.attackStartPercentTime);
                         this.aimAnimator.enableAimWeight = true;
-                        this.aimAnimator.animatorComponent.SetFloat("aimWeight", this.aimVelocityCurve.Evaluate(num));
+                        this.aimAnimator.animatorComponent.SetFloat("aimWeight", this.aimVelocityCurve.Evaluate(attackProgress));
                         // Moves through root motion rather than velocity. The curve is sampled
                         // over the whole state's age divided by duration, unlike the aim weight,
                         // and is multiplied by delta time to give distance per tick.

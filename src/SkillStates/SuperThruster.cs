@@ -17,7 +17,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
     {
         public float duration;
         private Vector3 thrustVector;
-        private bool hasDelayed;
+        private bool hasReleased;
         private BansheeComponent bansheeComponent;
         private GameObject chargeEffectInstance;
         public GameObject dashPrefab = BansheeAssets.thrusterEffect;
@@ -66,14 +66,14 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             this.chargeEffectInstance.transform.SetParent(muzzleTransform, true);
             this.bansheeComponent.SetChargeEffectTransform(this.chargeEffectInstance.transform);
 
-            ScaleParticleSystemDuration component = this.chargeEffectInstance.GetComponent<ScaleParticleSystemDuration>();
-            component.newDuration = this.duration;
+            ScaleParticleSystemDuration scaleDuration = this.chargeEffectInstance.GetComponent<ScaleParticleSystemDuration>();
+            scaleDuration.newDuration = this.duration;
 
-            LightIntensityCurve[] componentsInChildren = this.chargeEffectInstance.GetComponentsInChildren<LightIntensityCurve>(true);
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            LightIntensityCurve[] lightCurves = this.chargeEffectInstance.GetComponentsInChildren<LightIntensityCurve>(true);
+            for (int i = 0; i < lightCurves.Length; i++)
             {
-                componentsInChildren[i].timeMax = this.duration;
-                componentsInChildren[i].loop = false;
+                lightCurves[i].timeMax = this.duration;
+                lightCurves[i].loop = false;
             }
         }
 
@@ -93,26 +93,26 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
         protected virtual Vector3 GetBlinkVector()
         {
-            Vector3 vector = base.inputBank.aimDirection;
-            vector.y = 0f;
+            Vector3 horizontalAimDirection = base.inputBank.aimDirection;
+            horizontalAimDirection.y = 0f;
             // The rotation axis is horizontal and perpendicular to the flat aim. Rotating the move
             // input by the aim pitch about this axis makes the dash follow where the player looks
             // up or down.
-            Vector3 axis = -Vector3.Cross(Vector3.up, vector);
-            float num = Vector3.Angle(base.inputBank.aimDirection, vector);
+            Vector3 rotationAxis = -Vector3.Cross(Vector3.up, horizontalAimDirection);
+            float angle = Vector3.Angle(base.inputBank.aimDirection, horizontalAimDirection);
             if (base.inputBank.aimDirection.y < 0f)
             {
                 // Vector3.Angle is never negative, so the sign is flipped for downward aim.
-                num = -num;
+                angle = -angle;
             }
-            return Vector3.Normalize(Quaternion.AngleAxis(num, axis) * base.inputBank.moveVector);
+            return Vector3.Normalize(Quaternion.AngleAxis(angle, rotationAxis) * base.inputBank.moveVector);
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
 
-            if(!this.hasDelayed)
+            if(!this.hasReleased)
             {
                 // Holds the character at its height while charging, and the direction is re-read
                 // each tick so it can be steered until release.
@@ -131,7 +131,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     Util.PlaySound("Play_voidDevastator_m2_shoot", base.gameObject);
 
                     // Set before the state exits so the release happens exactly once.
-                    this.hasDelayed = true;
+                    this.hasReleased = true;
 
                     EffectData effectData = new EffectData
                     {
@@ -153,7 +153,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 
             // The state exits on the authority on the tick right after the release, so the added
             // velocity carries on in the main state, cut by OnExit's 0.2 factor.
-            if (base.isAuthority && this.hasDelayed)
+            if (base.isAuthority && this.hasReleased)
             {
                 this.outer.SetNextStateToMain();
             }

@@ -18,7 +18,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         /// </summary>
         public static float hoverAcceleration = BansheeConfig.hoverAcceleration.Value;
         
-        private bool hasPlayedAfterYVelocitySettled = false;
+        private bool hasEnabledThrusters = false;
 
         private BansheeTracker tracker;
 		private bool hasPrimaryOverride;
@@ -41,10 +41,10 @@ namespace BansheeMod.BansheeCharacter.SkillStates
         {
 			// hasPrimaryOverride records the applied state, so Set and Unset are only called when
 			// the flag changes.
-			bool flag = BansheeConfig.allowUnrestrictedHoverCanceling.Value && tracker.GetTrackingTarget();
-			if (flag != hasPrimaryOverride)
+			bool shouldOverride = BansheeConfig.allowUnrestrictedHoverCanceling.Value && tracker.GetTrackingTarget();
+			if (shouldOverride != hasPrimaryOverride)
 			{
-				if (flag)
+				if (shouldOverride)
 				{
 					characterBody.skillLocator.primary.SetSkillOverride(this, BansheeSurvivor.fireOrbSkillDef, GenericSkill.SkillOverridePriority.Contextual);
 				}
@@ -52,7 +52,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
 				{
 					characterBody.skillLocator.primary.UnsetSkillOverride(this, BansheeSurvivor.fireOrbSkillDef, GenericSkill.SkillOverridePriority.Contextual);
 				}
-				hasPrimaryOverride = flag;
+				hasPrimaryOverride = shouldOverride;
 			}
 		}
 
@@ -66,15 +66,15 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             // of 60 and a 0.02s step, the speed moves 1.2 per tick toward -1.
             if (base.isAuthority && base.characterMotor.velocity.y < 0)
             {
-                if (!this.hasPlayedAfterYVelocitySettled)
+                if (!this.hasEnabledThrusters)
                 {
                     this.GetComponent<BansheeComponent>().EnableThrusters();
-                    this.hasPlayedAfterYVelocitySettled = true;
+                    this.hasEnabledThrusters = true;
                 }
 
-                float num = base.characterMotor.velocity.y;
-                num = Mathf.MoveTowards(num, hoverVelocity, hoverAcceleration * GetDeltaTime());
-                base.characterMotor.velocity = new Vector3(base.characterMotor.velocity.x, num, base.characterMotor.velocity.z);
+                float verticalSpeed = base.characterMotor.velocity.y;
+                verticalSpeed = Mathf.MoveTowards(verticalSpeed, hoverVelocity, hoverAcceleration * GetDeltaTime());
+                base.characterMotor.velocity = new Vector3(base.characterMotor.velocity.x, verticalSpeed, base.characterMotor.velocity.z);
             }
         }
 
