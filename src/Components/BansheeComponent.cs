@@ -64,14 +64,14 @@ namespace BansheeMod.BansheeCharacter.Components
 
 
             //enables sound
-            AkGameObj AkGameObj = thrusterModel.gameObject.AddComponent<AkGameObj>();
-            AkGameObj.scalingFactor = 1f;
-            AkGameObj.isStaticAfterDelay = false;
-            AkGameObj.isEnvironmentAware = true;
-            AkGameObj.isStaticObject = false;
-            AkGameObj.doOrientation = false;
-            AkGameObj.forceUpdateEveryFrame = false;
-            AkGameObj.enabled = true;
+            AkGameObj akGameObj = thrusterModel.gameObject.AddComponent<AkGameObj>();
+            akGameObj.scalingFactor = 1f;
+            akGameObj.isStaticAfterDelay = false;
+            akGameObj.isEnvironmentAware = true;
+            akGameObj.isStaticObject = false;
+            akGameObj.doOrientation = false;
+            akGameObj.forceUpdateEveryFrame = false;
+            akGameObj.enabled = true;
 
             AkEvent[] MageAkEvents = jetEffect.GetComponents<AkEvent>();
 

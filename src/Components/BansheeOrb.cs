@@ -72,9 +72,9 @@ namespace BansheeMod.BansheeCharacter.Components
                 // arrival.
                 if (attackerBody && attackerBody.bodyIndex == BodyCatalog.FindBodyIndex("BansheeBody"))
                 {
-                    NetworkIdentity NetworkIdentity = attackerBody.GetComponent<NetworkIdentity>();
-                    if (!NetworkIdentity) return;
-                    new SyncSecondaryStock(NetworkIdentity.netId).Send(NetworkDestination.Clients);
+                    NetworkIdentity networkIdentity = attackerBody.GetComponent<NetworkIdentity>();
+                    if (!networkIdentity) return;
+                    new SyncSecondaryStock(networkIdentity.netId).Send(NetworkDestination.Clients);
                 }
 
 

@@ -21,7 +21,7 @@ namespace BansheeMod.BansheeCharacter.Content
         internal static AssetBundle mainAssetBundle;
 
         internal static Material commandoMat;
-        internal static Shader  hotpoo = Resources.Load<Shader>("Shaders/Deferred/HGStandard");
+        internal static Shader  hgStandardShader = Resources.Load<Shader>("Shaders/Deferred/HGStandard");
 
         // networked hit sounds
         internal static NetworkSoundEventDef swordImpactSoundEvent;
@@ -204,9 +204,9 @@ namespace BansheeMod.BansheeCharacter.Content
             Modules.Content.CreateAndAddEffectDef(thrusterEffect);
 
             //thruster hit
-            Material commandoSwipeMat = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<Material>("RoR2/Base/Merc/matMercSwipe1.mat").WaitForCompletion());
-            commandoSwipeMat.SetTexture("_RemapTex", mainAssetBundle.LoadAsset<Texture>("texBansheeSwipe1"));
-            commandoSwipeMat.SetColor("_TintColor", Color.white);
+            Material mercSwipeMat = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<Material>("RoR2/Base/Merc/matMercSwipe1.mat").WaitForCompletion());
+            mercSwipeMat.SetTexture("_RemapTex", mainAssetBundle.LoadAsset<Texture>("texBansheeSwipe1"));
+            mercSwipeMat.SetColor("_TintColor", Color.white);
 
             smallThrusterEffect = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Imp/ImpBlinkEffect.prefab").WaitForCompletion(), "BlinkSmall2");
             smallThrusterEffect.AddComponent<NetworkIdentity>();
@@ -225,7 +225,7 @@ namespace BansheeMod.BansheeCharacter.Content
             smallThrusterEffect.transform.Find("Particles").Find("Point light").gameObject.GetComponent<Light>().color = bansheeColor;
 
             //beam
-            smallThrusterEffect.transform.Find("Particles").Find("Dash").gameObject.GetComponent<ParticleSystemRenderer>().material = commandoSwipeMat;
+            smallThrusterEffect.transform.Find("Particles").Find("Dash").gameObject.GetComponent<ParticleSystemRenderer>().material = mercSwipeMat;
 
             Modules.Content.CreateAndAddEffectDef(smallThrusterEffect);
 
@@ -234,7 +234,7 @@ namespace BansheeMod.BansheeCharacter.Content
             bansheeHitEffect.AddComponent<NetworkIdentity>();
             // A dark purple shared by the slash and the second hitspark. The first hitspark gets a
             // random color between two purple tones.
-            Color c = new Color(0.1864198f, 11f / 255f, 125f / 255f, 1);
+            Color darkPurple = new Color(0.1864198f, 11f / 255f, 125f / 255f, 1);
 
             ParticleSystem.MainModule hitMain = bansheeHitEffect.transform.Find("Scaled Hitspark 3, Radial (Random Color)").GetComponent<ParticleSystem>().main;
             hitMain.startColor = new ParticleSystem.MinMaxGradient(new Color(0.5016935f, 0, 185f / 255f, 1), new Color(0.5989995f, 98f / 255f, 245f / 255f, 1));
@@ -243,9 +243,9 @@ namespace BansheeMod.BansheeCharacter.Content
             hitMain = bansheeHitEffect.transform.Find("Dash, Bright").GetComponent<ParticleSystem>().main;
             hitMain.startColor = bansheeColor;
             hitMain = bansheeHitEffect.transform.Find("Impact Slash").GetComponent<ParticleSystem>().main;
-            hitMain.startColor = c;
+            hitMain.startColor = darkPurple;
             hitMain = bansheeHitEffect.transform.Find("Scaled Hitspark 2 (Random Color)").GetComponent<ParticleSystem>().main;
-            hitMain.startColor = c;
+            hitMain.startColor = darkPurple;
             Modules.Content.CreateAndAddEffectDef(bansheeHitEffect);
 
             // jet effect
@@ -270,19 +270,19 @@ namespace BansheeMod.BansheeCharacter.Content
             thrusters.SetTexture("_RemapTex", bansheeThrusterRamp);
 
 
-            Transform jet1 = jetEffect.transform.Find("JetsL");
-            jet1.GetComponent<MeshRenderer>().material = thrusters;
+            Transform jetLeft = jetEffect.transform.Find("JetsL");
+            jetLeft.GetComponent<MeshRenderer>().material = thrusters;
 
-            Transform jet2 = jetEffect.transform.Find("JetsR");
-            jet2.GetComponent<MeshRenderer>().material = thrusters;
+            Transform jetRight = jetEffect.transform.Find("JetsR");
+            jetRight.GetComponent<MeshRenderer>().material = thrusters;
 
             // make back ones
 
-            GameObject jet1Clone = PrefabAPI.InstantiateClone(jet1.gameObject, "JetsBackL");
-            jet1Clone.transform.SetParent(jetEffect.transform);
+            GameObject jetBackLeft = PrefabAPI.InstantiateClone(jetLeft.gameObject, "JetsBackL");
+            jetBackLeft.transform.SetParent(jetEffect.transform);
 
-            GameObject jet2Clone = PrefabAPI.InstantiateClone(jet2.gameObject, "JetsBackR");
-            jet2Clone.transform.SetParent(jetEffect.transform);
+            GameObject jetBackRight = PrefabAPI.InstantiateClone(jetRight.gameObject, "JetsBackR");
+            jetBackRight.transform.SetParent(jetEffect.transform);
 
             // point light
 
@@ -632,11 +632,11 @@ namespace BansheeMod.BansheeCharacter.Content
             // default namespace followed by the file name, or the stream is null.
             using (System.IO.Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("BansheeMod.banshee_bank.bnk"))
             {
-                byte[] array = new byte[manifestResourceStream.Length];
-                manifestResourceStream.Read(array, 0, array.Length);
+                byte[] soundBank = new byte[manifestResourceStream.Length];
+                manifestResourceStream.Read(soundBank, 0, soundBank.Length);
                 // The whole bank is handed to SoundAPI, which loads it into Wwise so the
                 // Play_banshee_* events used above can resolve.
-                R2API.SoundAPI.SoundBanks.Add(array);
+                R2API.SoundAPI.SoundBanks.Add(soundBank);
             }
         }
 
@@ -727,15 +727,15 @@ namespace BansheeMod.BansheeCharacter.Content
 
             // The recolored particle systems take their color from the effect data when spawned,
             // so the caller chooses the color each time it plays the effect.
-            ParticleSystemColorFromEffectData pscfed = impactEffect.AddComponent<ParticleSystemColorFromEffectData>();
-            pscfed.particleSystems = new ParticleSystem[]
+            ParticleSystemColorFromEffectData colorFromEffectData = impactEffect.AddComponent<ParticleSystemColorFromEffectData>();
+            colorFromEffectData.particleSystems = new ParticleSystem[]
             {
                 impactEffect.transform.Find("Fire").GetComponent<ParticleSystem>(),
                 impactEffect.transform.Find("Flash Lines, Fire").GetComponent<ParticleSystem>(),
                 impactEffect.transform.GetChild(6).GetComponent<ParticleSystem>(),
                 impactEffect.transform.GetChild(3).GetComponent<ParticleSystem>()
             };
-            pscfed.effectComponent = impactEffect.GetComponent<EffectComponent>();
+            colorFromEffectData.effectComponent = impactEffect.GetComponent<EffectComponent>();
             Modules.Content.CreateAndAddEffectDef(impactEffect);
             return impactEffect;
         }
@@ -747,17 +747,17 @@ namespace BansheeMod.BansheeCharacter.Content
             // every call.
             if (!commandoMat) commandoMat = Resources.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
             Material mat = UnityEngine.Object.Instantiate<Material>(commandoMat);
-            Material tempMat = mainAssetBundle.LoadAsset<Material>(materialName);
+            Material bundleMat = mainAssetBundle.LoadAsset<Material>(materialName);
             // If the bundle has no material with this name, the shared Commando material itself is
             // returned, not a copy. Editing the result would then change Commando's material too.
-            if (!tempMat) return commandoMat;
+            if (!bundleMat) return commandoMat;
             mat.name = materialName;
-            mat.SetColor("_Color", tempMat.GetColor("_Color"));
-            mat.SetTexture("_MainTex", tempMat.GetTexture("_MainTex"));
+            mat.SetColor("_Color", bundleMat.GetColor("_Color"));
+            mat.SetTexture("_MainTex", bundleMat.GetTexture("_MainTex"));
             mat.SetColor("_EmColor", emissionColor);
             mat.SetFloat("_EmPower", emission);
-            mat.SetTexture("_EmTex", tempMat.GetTexture("_EmissionMap"));
-            mat.SetTexture("_NormalTex", tempMat.GetTexture("_DetailNormalMap"));
+            mat.SetTexture("_EmTex", bundleMat.GetTexture("_EmissionMap"));
+            mat.SetTexture("_NormalTex", bundleMat.GetTexture("_DetailNormalMap"));
             mat.SetFloat("_NormalStrength", normalStrength);
             // A cull value of 0 renders both faces of the mesh.
             mat.SetFloat("_Cull", 0f);

@@ -22,7 +22,7 @@ namespace BansheeMod.BansheeCharacter.Content {
             if (!BansheeConfig.forceUnlock.Value) {
                 // The icon is loaded from the survivor's asset bundle, so the survivor instance
                 // has to be created before Init runs.
-                characterUnlockableDef = Modules.Content.CreateAndAddUnlockbleDef("CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT", Tokens.GetAchievementNameToken("CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT"), CharacterBase<BansheeSurvivor>.instance.assetBundle.LoadAsset<Sprite>("texBansheeIcon"));
+                characterUnlockableDef = Modules.Content.CreateAndAddUnlockableDef("CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT", Tokens.GetAchievementNameToken("CYRAVIO_BANSHEE_UNLOCK_ACHIEVEMENT"), CharacterBase<BansheeSurvivor>.instance.assetBundle.LoadAsset<Sprite>("texBansheeIcon"));
             }
         }
     }
