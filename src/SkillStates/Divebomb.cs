@@ -160,17 +160,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     base.GetAimAnimator().enableAimWeight = true;
                     animator.SetFloat("aimWeight", 0);
 
-                    if (this.pooledAreaIndicator != null && this.pooledAreaIndicator.OwningPool != null)
-                    {
-                        this.pooledAreaIndicator.OwningPool.ReturnObject(this.pooledAreaIndicator);
-                    }
-                    else
-                    {
-                        EntityState.Destroy(this.areaIndicatorInstance);
-                    }                               
-
-                    this.areaIndicatorInstance = null;
-                    this.pooledAreaIndicator = null;
+                    this.ReleaseAreaIndicator();
                     this.hasDove = true;
                 }
 
@@ -188,6 +178,20 @@ namespace BansheeMod.BansheeCharacter.SkillStates
                     }
                 }
             }
+        }
+        private void ReleaseAreaIndicator()
+        {
+            if (this.pooledAreaIndicator != null && this.pooledAreaIndicator.OwningPool != null)
+            {
+                this.pooledAreaIndicator.OwningPool.ReturnObject(this.pooledAreaIndicator);
+            }
+            else
+            {
+                EntityState.Destroy(this.areaIndicatorInstance);
+            }                               
+
+            this.areaIndicatorInstance = null;
+            this.pooledAreaIndicator = null;
         }
         protected void HandleMovement()
         {
@@ -272,14 +276,7 @@ namespace BansheeMod.BansheeCharacter.SkillStates
             GetComponent<BansheeComponent>().DisableThrusters();
 
             // A dive that ends within its wind-up still holds the marker.
-            if (this.pooledAreaIndicator != null && this.pooledAreaIndicator.OwningPool != null)
-            {
-                this.pooledAreaIndicator.OwningPool.ReturnObject(this.pooledAreaIndicator);
-            }
-            else if (this.areaIndicatorInstance)
-            {
-                EntityState.Destroy(this.areaIndicatorInstance);
-            }
+            if (this.areaIndicatorInstance) this.ReleaseAreaIndicator();
 
             this.PlayAnimation("Fullbody, Override", "DiveBombImpact");
             characterBody.hideCrosshair = false;
